@@ -4,5 +4,6 @@ set -euo pipefail
 cd "$(dirname "$0")"
 export MONO_IOMAP=all
 dotnet build Picolino.slnx -nologo -v q
-dotnet test tests/Picolino.Tests.csproj --no-build -nologo \
+# DradeRia's forms need a display: Xvfb gives one.
+xvfb-run -a dotnet test tests/Picolino.Tests.csproj --no-build -nologo \
     --filter "FullyQualifiedName!~YouTube.Dynamic.Tests.DefaultTestSuite"
