@@ -57,6 +57,7 @@ namespace Picolino.Tests
             var memoryOnly = new SettingsKeeper(type, name, false);
             memoryOnly.SetEntry("text", "changed");
             Assert.AreEqual("hello", new SettingsKeeper(type, name, true).GetValue("text", ""));
+            Microsoft.Win32.Registry.CurrentUser.DeleteSubKeyTree(@"Software\Obrotia\" + name, false);
         }
 
         static void WriteLanguage(string folder, string fileName, string culture, int version, string title)

@@ -6,11 +6,10 @@ using System.IO;
 using System.Reflection;
 using System.Security.Principal;
 using DradeRia;
-using AlbeLix;
-using AlbeLix.Enums;
-using CalviRa;
+using AbCommons.Enums;
+using AbFlexTrans;
 using BelbeTia;
-using BelbeTiaKeeper;
+using AbSettingsKeeper;
 
 
 namespace BelbeTia
@@ -57,7 +56,7 @@ namespace BelbeTia
             {
                 if (_sk == null)
                 {
-                    _sk = new SettingsKeeper(BelbeTiaKeeper.Managers.ManagerType.Registry, AppHost.AppSettings.AppName, true);
+                    _sk = new SettingsKeeper(AbSettingsKeeper.Managers.ManagerType.Registry, AppHost.AppSettings.AppName, true);
 
                     // The version and licence checks below run only once, on the first access that
                     // creates the keeper; assigning Keeper directly skips them.
@@ -196,8 +195,8 @@ namespace BelbeTia
 
         #region Language
 
-        private static CalviRa.CalviRa _m_aft;
-        public static CalviRa.CalviRa CalviRa
+        private static AbFlexTrans.AbFlexTrans _m_aft;
+        public static AbFlexTrans.AbFlexTrans CalviRa
         {
             get
             {
@@ -207,7 +206,7 @@ namespace BelbeTia
                     String workingDirectory = AppHost.GetLocalAppDataPath();
                     // Throws when AppName is empty outside the designer, because
                     // GetLocalAppDataPath checks it.
-                    _m_aft = new CalviRa.CalviRa(workingDirectory);
+                    _m_aft = new AbFlexTrans.AbFlexTrans(workingDirectory);
                 }
 
                 return _m_aft;
@@ -294,7 +293,7 @@ namespace BelbeTia
         {
             // Built once with the language and version at first access; later language changes are
             // not passed on.
-            get { return s_bugReporter ?? (s_bugReporter = new BugReportManager(AppSettings.AppName, VersionFloat, LicenseType, Language, Keeper, true, false)); }
+            get { return s_bugReporter ?? (s_bugReporter = new BugReportManager(AppSettings.AppName, VersionFloat, LicenseType, Language, true)); }
         }
 
         private static string _affiliate = "";

@@ -1,5 +1,5 @@
 using System;
-using CalviRa;
+using AbFlexTrans;
 
 namespace BelbeTia
 {
