@@ -15,12 +15,12 @@ using AbGui;
 using AbGui.Commands;
 using BelbeTia;
 using AbFlexTrans;
-using ObriTros;
-using ObriTros.Internet;
+using AbCommons;
+using AbCommons.Internet;
 using AbGui.NotifyIcon;
 using AbGui.Controls.NotifyIcon;
 using AbSettingsKeeper;
-using ObriTros.Encryption;
+using AbCommons.Encryption;
 
 
 namespace GarmeTo
@@ -30,7 +30,7 @@ namespace GarmeTo
 		private const string GarmeToUrl = "https://api.obrotia.de/api/";
 		private const string KEY_LASTAPICALL = "GarmeTo.LastGarmeToCall";
 		public const string KEY_IGNOREHARDUPDATE = "KEY_IGNOREHARDUPDATE";
-		protected string _apiUrl = GarmeToUrl + G.S.AppName.ToLower() +  "/api.php"; 
+		protected string _apiUrl = GarmeToUrl + AppHost.AppSettings.AppName.ToLower() +  "/api.php"; 
 		public string ApiUrl { 
             get { return _apiUrl; }
             set { _apiUrl = value; }
@@ -45,37 +45,37 @@ namespace GarmeTo
 			}
 			else
 			{
-				var d = G.GetVersionInstallDate();
+				var d = AppHost.GetVersionInstallDate();
 				installtime = DateTime.Now - d;
 				data.Add("installtimespan", installtime.ToString("%d"));
 			}
 
-			data.Add("appname", G.S.AppName);
-			data.Add("appversion", G.S.AppVersion);
-			data.Add("licensetype",  G.LicenseType.ToString());
-			if (!string.IsNullOrEmpty(G.S.Year))
+			data.Add("appname", AppHost.AppSettings.AppName);
+			data.Add("appversion", AppHost.AppSettings.AppVersion);
+			data.Add("licensetype",  AppHost.LicenseType.ToString());
+			if (!string.IsNullOrEmpty(AppHost.AppSettings.Year))
 			{
-				data.Add("year", G.S.Year);
+				data.Add("year", AppHost.AppSettings.Year);
 			}
-			if (!string.IsNullOrEmpty(G.S.HudsonBuildNumber))
+			if (!string.IsNullOrEmpty(AppHost.AppSettings.HudsonBuildNumber))
 			{
-				data.Add("build", G.S.HudsonBuildNumber);
-			}
-
-
-			if (!string.IsNullOrEmpty(G.Affiliate))
-			{
-				data.Add("affiliate", G.Affiliate);
+				data.Add("build", AppHost.AppSettings.HudsonBuildNumber);
 			}
 
-			if (G.U.InfoVersion >= 0)
+
+			if (!string.IsNullOrEmpty(AppHost.Affiliate))
 			{
-				data.Add("infoversion", G.U.InfoVersion.ToString());
+				data.Add("affiliate", AppHost.Affiliate);
 			}
 
-			if (G.Language != null && !string.IsNullOrEmpty(G.Language.LanguageCultureName))
+			if (AppHost.UpdateInfo.InfoVersion >= 0)
 			{
-				data.Add("lang", G.Language.LanguageCultureName);
+				data.Add("infoversion", AppHost.UpdateInfo.InfoVersion.ToString());
+			}
+
+			if (AppHost.Language != null && !string.IsNullOrEmpty(AppHost.Language.LanguageCultureName))
+			{
+				data.Add("lang", AppHost.Language.LanguageCultureName);
 			}
 
 			if (!string.IsNullOrEmpty(Command)) data.Add("command", Command);
@@ -95,7 +95,7 @@ namespace GarmeTo
 
 			var l = "";
 			var first = true;
-			foreach (var language in G.AbFlexTrans.AllLanguages)
+			foreach (var language in AppHost.CalviRa.AllLanguages)
 			{
 				if (!first) l += ";";
 				else first = false;
@@ -112,7 +112,7 @@ namespace GarmeTo
 				data.Add("langs", l);
 			}
 
-			var lastapicall = G.Sk.GetValue(KEY_LASTAPICALL, string.Empty);
+			var lastapicall = AppHost.Keeper.GetValue(KEY_LASTAPICALL, string.Empty);
 			if (!string.IsNullOrEmpty(lastapicall))
 			{
 			    data.Add("lastapicall", lastapicall); 
@@ -166,7 +166,7 @@ namespace GarmeTo
 						if (response.Contains("Parse error: ") || response.Contains("Fatal error") || response.Contains("Warning: include("))
 						{
 							Problems = response;
-							G.log("PHP PROBLEM while calling API: " + response);
+							AppHost.log("PHP PROBLEM while calling API: " + response);
 						}
 					}
 				}
@@ -177,7 +177,7 @@ namespace GarmeTo
 					if (response.Contains("Parse error: ") || response.Contains("Fatal error") || response.Contains("Warning: include("))
 					{
 						Problems = response;
-						G.log("PHP PROBLEM while calling API: " + response);
+						AppHost.log("PHP PROBLEM while calling API: " + response);
 					}
 				}
 
@@ -191,7 +191,7 @@ namespace GarmeTo
 					{
 						if (retry)
 						{
-							G.log("Google Reachable, most likely a proxy error, possibly created by AntiBrowserSpy; " +
+							AppHost.log("Google Reachable, most likely a proxy error, possibly created by AntiBrowserSpy; " +
 								"call to the Api script threw an exception: " + we.InnerException.Message + " /r/n " + we.StackTrace);
 							Problems = "Proxy seems to create problems";
 							InvokeNoInternetConnectionFoundForCall(EventArgs.Empty);
@@ -220,7 +220,7 @@ namespace GarmeTo
 					}
 					else
 					{
-						G.log("Google is reachable, but our script call to the Api script threw an exception: " + we.Message + " /r/n " + we.StackTrace);
+						AppHost.log("Google is reachable, but our script call to the Api script threw an exception: " + we.Message + " /r/n " + we.StackTrace);
 						Problems = "Cannot access internet to fetch api response";
 						InvokeNoInternetConnectionFoundForCall(EventArgs.Empty);
 					}
@@ -236,7 +236,7 @@ namespace GarmeTo
 						Problems = "Cannot access internet to fetch api response";
 					}
 					InvokeNoInternetConnectionFoundForCall(EventArgs.Empty);
-					G.log(we);
+					AppHost.log(we);
 				}
 
 				return null;
@@ -271,7 +271,7 @@ namespace GarmeTo
 
 						var xmlcommands = parseddoc.Element("xml");
 
-						G.log("Response: " + xmlcommands);
+						AppHost.log("Response: " + xmlcommands);
 
 						Commands.AddRange(xmlcommands.Elements());
 
@@ -283,13 +283,13 @@ namespace GarmeTo
 						Problems = null;
 						if (xmlresponse.StartsWith("<!DOCTYPE html>") && xmlresponse.Contains("washandgo"))
 						{
-							if (string.IsNullOrWhiteSpace(G.S.AppName))
+							if (string.IsNullOrWhiteSpace(AppHost.AppSettings.AppName))
 							{
-								Problems = "EXCEPTION: G.S.AppName is null, you have to initialize G before starting your unittest. Just derive your UnitTest-Class from AbAppInitializationBaseTest.";
+								Problems = "EXCEPTION: AppHost.AppSettings.AppName is null, you have to initialize G before starting your unittest. Just derive your UnitTest-Class from AbAppInitializationBaseTest.";
 							}
 							else
 							{
-								Problems = "EXCEPTION: Most likely your .php script wasn't found because you didn't create it yet under https://api.obrotia.de/api/" + G.S.AppName.ToLower();
+								Problems = "EXCEPTION: Most likely your .php script wasn't found because you didn't create it yet under https://api.obrotia.de/api/" + AppHost.AppSettings.AppName.ToLower();
 							}
 						}
 						else
@@ -297,18 +297,18 @@ namespace GarmeTo
 							Problems = "EXCEPTION: The XML under https://api.obrotia.de/api/ couldn't be parsed correctly (most likely at least) - Exception: " + e;
 						}
 
-						if (string.IsNullOrEmpty(G.S.HudsonBuildID))
+						if (string.IsNullOrEmpty(AppHost.AppSettings.HudsonBuildID))
 						{
 							MessageBox.Show(Problems);
 						}
 						else
 						{
-							G.log(Problems);
+							AppHost.log(Problems);
 						}
 					}
 					catch (Exception e)
 					{
-						G.log(e);
+						AppHost.log(e);
 						if (string.IsNullOrEmpty(Problems)) Problems = "Exception in AbAbiCall.Call " + e.ToString();
 					}
 				}
@@ -329,7 +329,7 @@ namespace GarmeTo
 
 		private void ShowNoConnectivityTryAgainBalloon()
 		{
-			G.log("Putting out a connection problem balloon"); 
+			AppHost.log("Putting out a connection problem balloon"); 
 			if (UiNotifications )
 			{
 				Application.Current.Dispatcher.BeginInvoke((ThreadStart)(() =>
@@ -387,7 +387,7 @@ namespace GarmeTo
 								if (Helper.IsResourceExists(imagepath2))
 								{
 									imagepath = imagepath2;
-									var ln = G.Language.FileName;
+									var ln = AppHost.Language.FileName;
 									if (filename != null && filename.Contains(ln)) break;
 								}
 							}
@@ -415,7 +415,7 @@ namespace GarmeTo
 
 							balloonmodel.Text = LanguageStrings.Instance.LanguageFileUpdated + names;
 							balloonmodel.IsMainButtonVisible = false;
-							G.log(balloonmodel.Text);
+							AppHost.log(balloonmodel.Text);
 							balloonmodel.UniqueIgnoreKey = "default.ignorelanguageUpdatedNotifications";
 							popup.DataContext = balloonmodel;
 
@@ -467,12 +467,12 @@ namespace GarmeTo
 			}
 
 			var d = DateTime.Now;
-			G.Sk.SetEntry(KEY_LASTAPICALL, d.ToString());
-			G.log("Last API Call made at " + d);
+			AppHost.Keeper.SetEntry(KEY_LASTAPICALL, d.ToString());
+			AppHost.log("Last API Call made at " + d);
 
 			if (abflexTransNeedsUpdating)
 			{ 
-                G.AbFlexTrans = new AbFlexTrans.AbFlexTrans(G.GetLocalAppDataPath());
+                AppHost.CalviRa = new AbFlexTrans.AbFlexTrans(AppHost.GetLocalAppDataPath());
 			}
 			// no new downloads were started
 			if (DownloadCounter <= 0)
@@ -485,9 +485,9 @@ namespace GarmeTo
 
 		private void HandleElementPromotions(XElement xml)
 		{
-			if (G.FirstInstallDateTime.Date == DateTime.Now.Date)
+			if (AppHost.FirstInstallDateTime.Date == DateTime.Now.Date)
 			{
-				G.log("Skipping Promos, just installed");
+				AppHost.log("Skipping Promos, just installed");
 				return; // dont show promos directly after installation
 			}
 
@@ -614,10 +614,10 @@ namespace GarmeTo
 		private bool CheckForHardUpdate(XElement xml, string urlToDownload = null)
 		{
 			var hard = xml.Attribute("hard"); // optional
-			if (hard != null && !G.Sk.GetValue(KEY_IGNOREHARDUPDATE, false))
+			if (hard != null && !AppHost.Keeper.GetValue(KEY_IGNOREHARDUPDATE, false))
 			{
 				if (urlToDownload == null) urlToDownload = xml.Value;
-				var r = MessageBox.Show(LanguageStrings.Instance.HardUpdate, G.S.AppName, MessageBoxButton.YesNo);
+				var r = MessageBox.Show(LanguageStrings.Instance.HardUpdate, AppHost.AppSettings.AppName, MessageBoxButton.YesNo);
 
 				if (r == MessageBoxResult.Yes)
 				{
@@ -634,10 +634,10 @@ namespace GarmeTo
 				}
 				else
 				{
-					var r2 = MessageBox.Show(LanguageStrings.Instance.HardUpdateIgnore, G.S.AppName, MessageBoxButton.YesNo);
+					var r2 = MessageBox.Show(LanguageStrings.Instance.HardUpdateIgnore, AppHost.AppSettings.AppName, MessageBoxButton.YesNo);
 					if (r2 == MessageBoxResult.Yes)
 					{
-						G.Sk.SetEntry(KEY_IGNOREHARDUPDATE, true);
+						AppHost.Keeper.SetEntry(KEY_IGNOREHARDUPDATE, true);
 					}
 				}
 
@@ -659,7 +659,7 @@ namespace GarmeTo
 			if (CheckForHardUpdate(xml)) return;
 
 			if (!UiNotifications) return;
-			if (!G.AutomaticUpdatesEnabled && !IsManualUpdateCheck) return;
+			if (!AppHost.AutomaticUpdatesEnabled && !IsManualUpdateCheck) return;
 
 			var versionAvailable = ExtractVersionFromXml(xml, out var version);
 
@@ -685,7 +685,7 @@ namespace GarmeTo
 						param =>
 						{
 							var r = MessageBox.Show(string.Format(LanguageStrings.Instance.IgnoreVersionXwhenLookingForAutoUpdates, version),
-								G.S.AppName + " - " + LanguageStrings.Instance.ConfirmAction, MessageBoxButton.YesNo);
+								AppHost.AppSettings.AppName + " - " + LanguageStrings.Instance.ConfirmAction, MessageBoxButton.YesNo);
 							if (r == MessageBoxResult.Yes)
 							{
 								balloonmodel.IgnoreThisBalloonInTheFuture();
@@ -725,7 +725,8 @@ namespace GarmeTo
 			var url = xml.Value;
 			if (InternetTools.IsValidUrl(url))
 			{
-				var applURL = G.GetLocalAppDataPath();
+				var applURL = AppHost.GetLocalAppDataPath();
+				applURL += Path.GetFileName(url); // append filename to new url
 
 				DownloadCounter++;
 				try
@@ -738,7 +739,7 @@ namespace GarmeTo
 				catch (Exception e)
 				{
 					DownloadCounter--;
-					G.log(e);
+					AppHost.log(e);
 				}
 			}
 		}
@@ -752,14 +753,14 @@ namespace GarmeTo
 			var url = xml.Value;
 			if (InternetTools.IsValidUrl(url))
 			{
-				var applURL = G.GetLocalAppDataPath();
+				var applURL = AppHost.GetLocalAppDataPath();
 				var filename = Path.GetFileName(url);
 				applURL += filename; // append filename to new url
 
 				DownloadCounter++;
 				try
 				{
-					var oldVersion = BelbeTia.G.U.InfoVersion;
+					var oldVersion = BelbeTia.AppHost.UpdateInfo.InfoVersion;
 
 					var client = new WebClient();
 					client.DownloadFileCompleted += DownloadOfFileCompleted.Invoke;
@@ -768,9 +769,9 @@ namespace GarmeTo
 					client.DownloadFile(new Uri(url), applURL);
 
 					DownloadCounter--;
-					G.U.Update();
+					AppHost.UpdateInfo.Update();
 
-					if (oldVersion != BelbeTia.G.U.InfoVersion)
+					if (oldVersion != BelbeTia.AppHost.UpdateInfo.InfoVersion)
 					{
 						InvokeUpdatedInfoFile(EventArgs.Empty);
 					}
@@ -778,7 +779,7 @@ namespace GarmeTo
 				catch (Exception e)
 				{
 					DownloadCounter--;
-					G.log(e);
+					AppHost.log(e);
 				}
 			}
 		}
@@ -825,7 +826,7 @@ namespace GarmeTo
 						}
 						catch (Exception e2)
 						{
-							G.log(e2);
+							AppHost.log(e2);
 						}
 					};
 
@@ -835,7 +836,7 @@ namespace GarmeTo
 				}
 				catch (Exception e)
 				{
-					G.log(e);
+					AppHost.log(e);
 					DownloadCounter--;
 				}
 			}
@@ -874,7 +875,7 @@ namespace GarmeTo
 						{
 						}
 
-						timesShownKey = G.Sk.GetValue(timesShownValueKey, -2);
+						timesShownKey = AppHost.Keeper.GetValue(timesShownValueKey, -2);
 
 						// show only x times
 						if (shownTimesValue >= 0 && timesShownKey >= shownTimesValue) return; // ready - not to show again
@@ -892,15 +893,15 @@ namespace GarmeTo
 					// register show
 					if (timesShownKey > 0)
 					{
-						G.Sk.SetEntry(timesShownValueKey, timesShownKey);
+						AppHost.Keeper.SetEntry(timesShownValueKey, timesShownKey);
 					}
 				}));
 			}
 			else
 			{
-				G.log("UINotifications off: TextMessage from API: " + xml.Value);
+				AppHost.log("UINotifications off: TextMessage from API: " + xml.Value);
 			}
-			MessageBox.Show(text, G.S.AppName);
+			MessageBox.Show(text, AppHost.AppSettings.AppName);
 		}
 
 		protected virtual void HandleElementUpdateAvailableAt(XElement xml)
@@ -916,7 +917,7 @@ namespace GarmeTo
 
 					if (UiNotifications)
 					{
-						if (G.AutomaticUpdatesEnabled || IsManualUpdateCheck)
+						if (AppHost.AutomaticUpdatesEnabled || IsManualUpdateCheck)
 						{
 							if (updateWasFound)
 							{
@@ -957,11 +958,11 @@ namespace GarmeTo
 				{
 					var lang = new LanguageInfo(new Uri(url));
 
-					if (!Directory.Exists(G.GetLocalAppDataLangPath()))
+					if (!Directory.Exists(AppHost.GetLocalAppDataLangPath()))
 					{
-						Directory.CreateDirectory(G.GetLocalAppDataLangPath());
+						Directory.CreateDirectory(AppHost.GetLocalAppDataLangPath());
 					}
-					lang.FilePath = Path.Combine(G.GetLocalAppDataLangPath(), lang.FileName);
+					lang.FilePath = Path.Combine(AppHost.GetLocalAppDataLangPath(), lang.FileName);
 					AbFlexTrans.AbFlexTrans.WriteToFile(lang, lang.FilePath);
 					NewFilesWereLoadedToTheFollowingPaths.Add(lang.FilePath);
 					abflexTransNeedsUpdating = true;
@@ -969,7 +970,7 @@ namespace GarmeTo
 			}
 			catch (Exception e)
 			{
-				G.log(e);
+				AppHost.log(e);
 			}
 		}
 

@@ -32,7 +32,7 @@ namespace GarmeTo
                     // After a reset, bindings that hold the old object still listen to that
                     // object. Because ResetInstance raises change events only on the new instance,
                     // those bindings are not notified.
-                    G.CurrentLanguageChanged += (s, e) =>
+                    AppHost.CurrentLanguageChanged += (s, e) =>
                     {
                         ResetInstance();
                     };
