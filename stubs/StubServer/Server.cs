@@ -23,12 +23,14 @@ namespace StubServer
             DataFolder = dataFolder;
             Directory.CreateDirectory(dataFolder);
             Updates = new UpdateHost(Path.Combine(dataFolder, "fonts"));
+            PhotoShare = new PhotoShareHost();
             _listener.Prefixes.Add("http://*:" + port + "/");
         }
 
         public int Port { get; private set; }
         public string DataFolder { get; private set; }
         public UpdateHost Updates { get; private set; }
+        public PhotoShareHost PhotoShare { get; private set; }
 
         /// <summary>
         /// The address to set as the HTTP proxy.
@@ -78,6 +80,9 @@ namespace StubServer
                     case "updates.example":
                     case "www.updates.example":
                         response = Updates.Handle(request);
+                        break;
+                    case "photoshare.example":
+                        response = PhotoShare.Handle(request);
                         break;
                     default:
                         response = null;

@@ -129,6 +129,19 @@ namespace Picolino.Api {
 			get;
 			set;
 		}
+		/// <summary>
+		/// Liest ein Bild aus der Antwort des Dienstes; es gilt danach als unverändert.
+		/// </summary>
+		internal static Image FromXml(XElement xml) {
+			var image = new Image(xml.Element("Comment") == null ? null : xml.Element("Comment").Value) {
+				Uri = new Uri(xml.Element("Uri").Value),
+				IsVideo = xml.Element("IsVideo") != null && Boolean.Parse(xml.Element("IsVideo").Value),
+				Pos = xml.Element("Pos") == null ? 0 : Int32.Parse(xml.Element("Pos").Value)
+			};
+			if (xml.Element("VideoLnk") != null)
+				image.m_video_lnk = xml.Element("VideoLnk").Value;
+			return image;
+		}
 		public override bool Equals(object obj) {
 			// Only the URI path is compared, so the same path on another host or with another
 			// query counts as equal.
