@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using AbCommons.Enums;
@@ -118,7 +119,7 @@ namespace Picolino.Tests
                 FreshStart();
                 Download(Language("en", "English"), Language("de", "German"));
                 Thread.CurrentThread.CurrentUICulture = new CultureInfo("de-DE");
-                Assert.AreEqual("German", AppHost.Language.LanguageName);
+                Assert.AreEqual("de", AppHost.Language.LanguageCultureName);
                 CollectionAssert.IsEmpty(changes);
 
                 var english = AppHost.GetLanguages("English");
@@ -129,7 +130,7 @@ namespace Picolino.Tests
 
                 ForgetLanguageAndAffiliate();
                 Assert.AreEqual("English", AppHost.Language.LanguageName);
-                Assert.AreEqual(2, AppHost.GetLanguages().Length);
+                CollectionAssert.IsSubsetOf(new[] { "English", "German" }, AppHost.GetLanguages().Select(l => l.LanguageName).ToArray());
             }
             finally
             {

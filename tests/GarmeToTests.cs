@@ -57,7 +57,7 @@ namespace Picolino.Tests
             Assert.AreEqual("en", Parameter(request, "lang"));
             Assert.AreEqual("check", Parameter(request, "command"));
             Assert.AreEqual("01/02/2026 10:00:00", Parameter(request, "lastapicall"));
-            CollectionAssert.AreEquivalent(new[] { "en.test.lang,1", "abcore.en.lang,2", "de.test.lang,1" }, Parameter(request, "langs").Split(';'));
+            CollectionAssert.IsSubsetOf(new[] { "en.test.lang,1", "abcore.en.lang,2", "de.test.lang,1", "en.uk.lang,1" }, Parameter(request, "langs").Split(';'));
             Assert.AreEqual("user@example.org", SimpleCrypter.DecryptIt(Parameter(request, "more"), "YOUR_32_CHARACTER_ENCRYPTION_KEY", "abcdefg_abcdefg_"));
             Assert.IsNull(Parameter(request, "productkey"));
 

@@ -7,6 +7,7 @@ using System.Net;
 using System.Web;
 
 using Picolino.Api;
+using AbCommons.Enums;
 
 namespace Picolino.Dialog {
 	/// <summary>
@@ -29,7 +30,7 @@ namespace Picolino.Dialog {
 			App.Config.LanguageChanged += (param0, param1) => setLang();
 			setLang();
 
-			if (App.LicenseType == LicenseType.Lite) {
+			if (App.LicenseType == LicenseTypeEnum.Lite) {
 				m_newUserCheckBox.IsChecked = false;
 				m_newUserCheckBox.IsEnabled = false;
 				m_oldUserCheckBox.IsEnabled = true;

@@ -253,7 +253,7 @@ namespace Picolino.Pages
             {
                 // The flag is read once per batch. Videos and "application" types are added only
                 // when it is true, and otherwise dropped.
-                bool validYTData = BelbeTia.G.Sk.GetValue("valid_youtube_data", false);
+                bool validYTData = BelbeTia.AppHost.Keeper.GetValue("valid_youtube_data", false);
                 foreach (string fileName in files)
                 {
                     this.Dispatcher.Invoke(new ThreadStart(() =>

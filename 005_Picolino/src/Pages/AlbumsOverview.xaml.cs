@@ -25,7 +25,7 @@ namespace Picolino.Pages
         public AlbumsOverview()
         {
             InitializeComponent();
-            Settings s = App.Config;
+            Picolino.Settings s = App.Config;
             // Texts are refreshed whenever the language changes.
             s.LanguageChanged += (param, args) =>
             {
@@ -160,7 +160,7 @@ namespace Picolino.Pages
                                 {
                                     Dispatcher.Invoke(new ThreadStart(() =>
                                     {
-                                        sender.StartLoader();
+                                        sender.StopLoader();
                                     }));
 
                                     ExceptionDialog.Show(e);
@@ -226,7 +226,7 @@ namespace Picolino.Pages
                             {
                                 Dispatcher.Invoke(new ThreadStart(() =>
                                 {
-                                    sender.StartLoader();
+                                    sender.StopLoader();
                                 }));
 
                                 ExceptionDialog.Show(e);
@@ -260,7 +260,7 @@ namespace Picolino.Pages
 
                                     Dispatcher.Invoke(new ThreadStart(() =>
                                     {
-                                        sender.StartLoader();
+                                        sender.StopLoader();
                                     }));
 
                                     Dialog.Show(uploadAlbum);
@@ -272,7 +272,7 @@ namespace Picolino.Pages
                             {
                                 Dispatcher.Invoke(new ThreadStart(() =>
                                 {
-                                    sender.StartLoader();
+                                    sender.StopLoader();
                                 }));
 
                                 Dialog.Show(this);

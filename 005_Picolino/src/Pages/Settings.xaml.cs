@@ -53,8 +53,8 @@ namespace Picolino.Pages
 
             string password = "ENCRYPTION_KEY_PLACEHOLDER";
             string salt = "ENCRYPTION_SALT_PLACEHOLDER";
-            string cryptedUsername = G.Sk.GetValue<string>("youtube_username", "");
-            string cryptedPassword = G.Sk.GetValue<string>("youtube_password", "");
+            string cryptedUsername = AppHost.Keeper.GetValue<string>("youtube_username", "");
+            string cryptedPassword = AppHost.Keeper.GetValue<string>("youtube_password", "");
 
             // If decryption throws, the boxes filled so far keep their text. A failing password
             // leaves the username shown and the password box empty.
@@ -111,9 +111,9 @@ namespace Picolino.Pages
             // blank, the pair still goes through the online check below.
             if (String.IsNullOrWhiteSpace(username) && String.IsNullOrWhiteSpace(password))
             {
-                G.Sk.SetEntry("youtube_username", "");
-                G.Sk.SetEntry("youtube_password", "");
-                G.Sk.SetEntry("valid_youtube_data", false);
+                AppHost.Keeper.SetEntry("youtube_username", "");
+                AppHost.Keeper.SetEntry("youtube_password", "");
+                AppHost.Keeper.SetEntry("valid_youtube_data", false);
                 MessageBox.Show(App.Config.Language.GetEntry("pico.upload.youtubedatacleared"), "Picolino");
                 return;
             }
@@ -129,11 +129,11 @@ namespace Picolino.Pages
                 // Key and salt must match the ones UserControl_Loaded decrypts with, or the saved
                 // details can no longer be read back.
                 username = SimpleCrypter.EncryptIt(username, key, salt);
-                G.Sk.SetEntry("youtube_username", username);
+                AppHost.Keeper.SetEntry("youtube_username", username);
 
                 password = SimpleCrypter.EncryptIt(password, key, salt);
-                G.Sk.SetEntry("youtube_password", password);
-                G.Sk.SetEntry("valid_youtube_data", true);
+                AppHost.Keeper.SetEntry("youtube_password", password);
+                AppHost.Keeper.SetEntry("valid_youtube_data", true);
 
                 MessageBox.Show(App.Config.Language.GetEntry("pico.settings.savesuccesstext"), "Picolino");
             }
@@ -148,9 +148,9 @@ namespace Picolino.Pages
                 MessageBox.Show(App.Config.Language.GetEntry("pico.upload.invalidyoutubedata"), "Picolino");
                 // Rejected credentials are cleared just like blank input, so no earlier valid flag
                 // stays set.
-                G.Sk.SetEntry("youtube_username", "");
-                G.Sk.SetEntry("youtube_password", "");
-                G.Sk.SetEntry("valid_youtube_data", false);
+                AppHost.Keeper.SetEntry("youtube_username", "");
+                AppHost.Keeper.SetEntry("youtube_password", "");
+                AppHost.Keeper.SetEntry("valid_youtube_data", false);
             }
         }
 

@@ -353,7 +353,7 @@ namespace Picolino.Pages
                     {
                         // The first video is started from the UI thread. The returned cancel
                         // delegate is kept so the cancel button can stop the upload.
-                        method = () => this.startUploadVideo(this.m_apialbum, this.m_videos.Pop(), new Api.Account.UploadVideoCallback(this.uploadCallback), new Api.Account.UploadVideoUpdateCallback(this.updateVideoUploadBar));
+                        method = () => this.startUploadVideo(this.m_apialbum, this.m_videos.Pop(), new Account.UploadVideoCallback(this.uploadCallback), new Account.UploadVideoUpdateCallback(this.updateVideoUploadBar));
                     }
                     dispatcher.Invoke(method, new object[0]);
                 }
@@ -472,7 +472,7 @@ namespace Picolino.Pages
         /// Only one video upload is in flight at a time. The next one is started from
         /// uploadCallback.
         /// </summary>
-        private void startUploadVideo(Album album, Image img, Api.Account.UploadVideoCallback callback, Api.Account.UploadVideoUpdateCallback update)
+        private void startUploadVideo(Album album, Image img, Account.UploadVideoCallback callback, Account.UploadVideoUpdateCallback update)
         {
             if (!this.m_cancel)
             {
@@ -501,7 +501,7 @@ namespace Picolino.Pages
                             // Takes the bar's current value as the byte baseline for the next
                             // video, so progress keeps growing instead of resetting.
                             this.m_transmittedVideoBytes = (long) this.m_sendVideoBar.Value;
-                            this.startUploadVideo(this.m_apialbum, this.m_videos.Pop(), new Api.Account.UploadVideoCallback(this.uploadCallback), new Api.Account.UploadVideoUpdateCallback(this.updateVideoUploadBar));
+                            this.startUploadVideo(this.m_apialbum, this.m_videos.Pop(), new Account.UploadVideoCallback(this.uploadCallback), new Account.UploadVideoUpdateCallback(this.updateVideoUploadBar));
                         };
                     }
                     dispatcher.Invoke(method, new object[0]);
