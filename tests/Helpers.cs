@@ -35,6 +35,7 @@ namespace Picolino.Tests
         public void Stop()
         {
             Server.Dispose();
+            Directory.Delete(Home, true);
         }
 
         public static void UseProxy(string address)
