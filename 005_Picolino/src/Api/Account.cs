@@ -181,7 +181,7 @@ namespace Picolino.Api {
 			request.Method = "POST";
 			request.ContentType = "application/x-www-form-urlencoded";
 			authorize(request);
-			var body = Encoding.UTF8.GetBytes(String.Join("&", values.AllKeys.Select(k => HttpUtility.UrlEncode(k) + "=" + HttpUtility.UrlEncode(values[k]))));
+			var body = Encoding.UTF8.GetBytes(encode(values));
 			using (var stream = request.GetRequestStream())
 				stream.Write(body, 0, body.Length);
 			return answer(request);
@@ -191,7 +191,7 @@ namespace Picolino.Api {
 		/// Sendet eine Datei als Inhalt der Anfrage, die Werte in der Adresse, und meldet den Fortschritt.
 		/// </summary>
 		XElement Send(String script, NameValueCollection query, String file, UploadVideoUpdateCallback update, VideoUpload upload) {
-			var request = (HttpWebRequest)WebRequest.Create(ApiUrl + script + "?" + String.Join("&", query.AllKeys.Select(k => HttpUtility.UrlEncode(k) + "=" + HttpUtility.UrlEncode(query[k]))));
+			var request = (HttpWebRequest)WebRequest.Create(ApiUrl + script + "?" + encode(query));
 			request.Method = "POST";
 			request.ContentType = "application/octet-stream";
 			request.AllowWriteStreamBuffering = false;
@@ -213,6 +213,10 @@ namespace Picolino.Api {
 				}
 			}
 			return answer(request);
+		}
+
+		static String encode(NameValueCollection values) {
+			return String.Join("&", values.AllKeys.Select(k => HttpUtility.UrlEncode(k) + "=" + HttpUtility.UrlEncode(values[k])));
 		}
 
 		static XElement answer(HttpWebRequest request) {
