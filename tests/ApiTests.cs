@@ -114,15 +114,19 @@ namespace Picolino.Tests
 
                 pictures[1].Comment = "zwei";
                 album.UpdatePictureComment(pictures[1]);
-                user.SetOrder(album.Id, new List<Image> { pictures[2], pictures[0] });
+                var video = UploadVideo(user, album, new byte[] { 1, 2, 3 });
+                user.SetOrder(album.Id, new List<Image> { video, pictures[2], pictures[0] });
                 var online = new Account(user.Email, "pw").Albums.Single().Images;
-                CollectionAssert.AreEqual(new[] { "three", "one", "zwei" }, online.Select(i => i.Comment).ToArray());
-                Assert.IsFalse(online[0].Changed);
+                CollectionAssert.AreEqual(new[] { "", "three", "one", "zwei" }, online.Select(i => i.Comment).ToArray());
+                Assert.IsTrue(online[0].IsVideo);
+                Assert.IsFalse(online[1].Changed);
                 StringAssert.Contains("zwei", Download(album.GetAlbumUrl()));
 
-                album.DeleteFile(online[1].Uri.Segments.Last());
-                Assert.AreEqual(2, new Account(user.Email, "pw").Albums.Single().Images.Count);
-                user.Upload(album, LocalPicture("four", 3));
+                album.DeleteFile(online[2].Uri.Segments.Last());
+                Assert.AreEqual(3, new Account(user.Email, "pw").Albums.Single().Images.Count);
+                // The same picture sent again is a new file of its own.
+                user.Upload(album, new Image("again") { Uri = pictures[2].FirstUri });
+                Assert.AreEqual(4, new Account(user.Email, "pw").Albums.Single().Images.Count);
 
                 StubServerFixture.Server.PhotoShare.MakePremium(user.Email);
                 user.Lookup();
@@ -134,6 +138,21 @@ namespace Picolino.Tests
             {
                 StubServerFixture.Server.PhotoShare.FreeUploadLimit = 50;
             }
+        }
+
+        Image UploadVideo(Account user, Album album, byte[] content)
+        {
+            var file = Path.Combine(m_folder, Guid.NewGuid().ToString("N") + ".avi");
+            File.WriteAllBytes(file, content);
+            var done = new ManualResetEvent(false);
+            Image video = null;
+            user.UploadVideoAsync(album, new Image { IsVideo = true, VideoLnk = file }, (a, img, exc) =>
+            {
+                video = img;
+                done.Set();
+            }, null);
+            Assert.IsTrue(done.WaitOne(20000));
+            return video;
         }
 
         [Test]
@@ -187,6 +206,8 @@ namespace Picolino.Tests
                 (offset, length) => started.Set());
             Assert.IsTrue(started.WaitOne(10000));
             cancel();
+            // Cancelled right after the call, before the upload started.
+            user.UploadVideoAsync(album, new Image { IsVideo = true, VideoLnk = file }, (a, img, exc) => called = true, null)();
             Thread.Sleep(3000);
             Assert.IsFalse(called);
             CollectionAssert.IsEmpty(new Account(user.Email, "pw").Albums.Single().Images);

@@ -13,8 +13,7 @@ namespace DradeRiaExample
         [STAThread]
         static void Main(string[] args)
         {
-            var language = new AbFlexTrans.AbFlexTrans().GetBestLanguageAutoGuess()
-                           ?? new AbFlexTrans.LanguageInfo { LanguageName = "English [en]", LanguageCultureName = "en" };
+            var language = new AbFlexTrans.AbFlexTrans().GetBestLanguageAutoGuess();
             var manager = new BugReportManager("Picolino", 1.0f, LicenseTypeEnum.Free, language, true);
             try
             {

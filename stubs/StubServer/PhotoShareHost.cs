@@ -43,6 +43,7 @@ namespace StubServer
         {
             lock (this)
             {
+                CompleteVideos();
                 if (request.Path.StartsWith("/api/1/", StringComparison.Ordinal)) return Api(request, request.Path.Substring("/api/1/".Length));
                 var parts = request.Path.Trim('/').Split('/');
                 if (parts.Length == 2 && parts[0] == "album") return AlbumPage(FindAlbum(parts[1]), request.Query["password"]);
@@ -109,8 +110,8 @@ namespace StubServer
                     {
                         return Error(1, "The free account holds " + account.UploadLimit + " pictures at most.");
                     }
-                    var name = Md5(request.Body).Substring(0, 16) + ".jpg";
-                    album.Items.RemoveAll(i => i.Name == name);
+                    // Each upload is a new file, even of the same picture.
+                    var name = _nextId++ + "-" + Md5(request.Body).Substring(0, 16) + ".jpg";
                     var picture = new Item { Name = name, Comment = request["comment"] ?? "", Data = request.Body, Pos = ParseInt(request["pos"], album.Items.Count) };
                     album.Items.Add(picture);
                     return Xml(ItemXml(album, picture));
@@ -134,12 +135,6 @@ namespace StubServer
                 case "video_status.php":
                     VideoJob status;
                     if (!_videos.TryGetValue(ParseInt(request["video"], -1), out status) || status.Album != album) return Error(-1, "No such video.");
-                    if (!status.Done && DateTime.UtcNow >= status.Ready)
-                    {
-                        status.Done = true;
-                        _thumbnails[status.YouTubeId] = new byte[] { 0xFF, 0xD8, 0xFF, 0xD9 };
-                        album.Items.Add(new Item { Name = status.YouTubeId, YouTubeId = status.YouTubeId, Comment = "", Pos = album.Items.Count });
-                    }
                     return Xml(VideoXml(status));
                 case "delete_video.php":
                     return album.Items.RemoveAll(i => i.YouTubeId != null && i.YouTubeId == request["youtubeid"]) > 0 ? Ok() : Error(-1, "No such video.");
@@ -147,6 +142,20 @@ namespace StubServer
                     return _thumbnails.Remove(request["youtubeid"] ?? "") ? Ok() : Error(-1, "No such thumbnail.");
             }
             return null;
+        }
+
+        /// <summary>
+        /// YouTube takes each uploaded video once its time is up, whether or not the client still asks:
+        /// the video then stands in its album, its thumbnail at /vi/{youtube id}/0.jpg.
+        /// </summary>
+        private void CompleteVideos()
+        {
+            foreach (var job in _videos.Values.Where(v => !v.Done && DateTime.UtcNow >= v.Ready))
+            {
+                job.Done = true;
+                _thumbnails[job.YouTubeId] = new byte[] { 0xFF, 0xD8, 0xFF, 0xD9 };
+                job.Album.Items.Add(new Item { Name = job.YouTubeId, YouTubeId = job.YouTubeId, Comment = "", Pos = job.Album.Items.Count });
+            }
         }
 
         private Album FindAlbum(string id)

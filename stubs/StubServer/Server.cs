@@ -71,10 +71,12 @@ namespace StubServer
 
         private void Answer(HttpListenerContext context)
         {
-            var request = new Request(context.Request);
+            Request request = null;
             Response response;
             try
             {
+                // Read inside the try: a client that drops the connection mid-upload fails only its own request.
+                request = new Request(context.Request);
                 switch (request.Host)
                 {
                     case "updates.example":
@@ -94,7 +96,7 @@ namespace StubServer
                 response = Response.Text(e.ToString(), 500);
             }
             response = response ?? Response.Text("not found", 404);
-            Console.WriteLine("{0} {1}{2} -> {3}", request.Method, request.Host, request.Path, response.Status);
+            Console.WriteLine("{0} {1} -> {2}", context.Request.HttpMethod, request == null ? context.Request.RawUrl : request.Host + request.Path, response.Status);
             try
             {
                 context.Response.StatusCode = response.Status;
@@ -130,6 +132,11 @@ namespace StubServer
             {
                 request.InputStream.CopyTo(memory);
                 Body = memory.ToArray();
+            }
+            // A client that went away mid-upload sent less than it announced: that is no request.
+            if (request.ContentLength64 > Body.Length)
+            {
+                throw new IOException("The request ended after " + Body.Length + " of " + request.ContentLength64 + " bytes.");
             }
             ContentType = request.ContentType ?? "";
             Form = ContentType.StartsWith("application/x-www-form-urlencoded", StringComparison.OrdinalIgnoreCase)

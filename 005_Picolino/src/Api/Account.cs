@@ -88,10 +88,11 @@ namespace Picolino.Api {
 
 		/// <summary>
 		/// Setzt die Reihenfolge der genannten Bilder; nicht genannte folgen danach.
+		/// Ein Bild heißt nach seiner Datei, ein Video nach seiner YouTube-Id (seine Vorschau heißt immer 0.jpg).
 		/// </summary>
 		public void SetOrder(Int32 albumId, List<Image> images) {
 			Call("set_order.php", new NameValueCollection {
-				{ "album", albumId.ToString() }, { "order", String.Join(",", images.Select(i => fileName(i.Uri))) } });
+				{ "album", albumId.ToString() }, { "order", String.Join(",", images.Select(i => i.IsVideo ? Image.GetYouTubeIdFromImage(i) : fileName(i.Uri))) } });
 		}
 
 		/// <summary>
@@ -136,13 +137,25 @@ namespace Picolino.Api {
 
 		class VideoUpload {
 			public volatile bool Cancelled;
-			public volatile HttpWebRequest Request;
+			HttpWebRequest m_request;
+
+			/// <summary>
+			/// Merkt sich die Anfrage, damit Cancel sie abbrechen kann; war schon abgebrochen, wird nicht gesendet.
+			/// </summary>
+			public void Start(HttpWebRequest request) {
+				lock (this) {
+					if (Cancelled)
+						throw new WebException("The upload was cancelled.", WebExceptionStatus.RequestCanceled);
+					m_request = request;
+				}
+			}
 
 			public void Cancel() {
-				Cancelled = true;
-				var request = Request;
-				if (request != null)
-					request.Abort();
+				lock (this) {
+					Cancelled = true;
+					if (m_request != null)
+						m_request.Abort();
+				}
 			}
 		}
 
@@ -197,7 +210,7 @@ namespace Picolino.Api {
 			request.AllowWriteStreamBuffering = false;
 			authorize(request);
 			if (upload != null)
-				upload.Request = request;
+				upload.Start(request);
 			using (var input = File.OpenRead(file)) {
 				request.ContentLength = input.Length;
 				using (var stream = request.GetRequestStream()) {
