@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.IO;
 using System.Threading;
 using System.Windows;
@@ -59,7 +60,13 @@ namespace Picolino
             AppHost.LicenseType = LicenseTypeEnum.Free;
             AppHost.log("Starting " + AppHost.AppSettings.AppName + " " + AppHost.VersionInfo);
 
-            ThreadPool.QueueUserWorkItem(state => new GarmeToCall().Call(false));
+            ThreadPool.QueueUserWorkItem(state =>
+            {
+                var call = new GarmeToCall();
+                // Optional (appSettings of Picolino.exe.config): another address for the maker's API.
+                call.ApiUrl = ConfigurationManager.AppSettings["GarmeToApiUrl"] ?? call.ApiUrl;
+                call.Call(false);
+            });
 
             MainWindow = new MainWindow();
             var user = Login.GetUserByDialog();

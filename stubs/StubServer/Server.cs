@@ -24,6 +24,7 @@ namespace StubServer
             Directory.CreateDirectory(dataFolder);
             Updates = new UpdateHost(Path.Combine(dataFolder, "fonts"));
             PhotoShare = new PhotoShareHost();
+            GarmeTo = new GarmeToHost(Path.Combine(dataFolder, "garmeto"));
             _listener.Prefixes.Add("http://*:" + port + "/");
         }
 
@@ -31,6 +32,7 @@ namespace StubServer
         public string DataFolder { get; private set; }
         public UpdateHost Updates { get; private set; }
         public PhotoShareHost PhotoShare { get; private set; }
+        public GarmeToHost GarmeTo { get; private set; }
 
         /// <summary>
         /// The address to set as the HTTP proxy.
@@ -85,6 +87,9 @@ namespace StubServer
                         break;
                     case "photoshare.example":
                         response = PhotoShare.Handle(request);
+                        break;
+                    case "api.obrotia.de":
+                        response = GarmeTo.Handle(request);
                         break;
                     default:
                         response = null;

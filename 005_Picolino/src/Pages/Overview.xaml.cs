@@ -44,6 +44,7 @@ namespace Picolino.Pages
                     // bar shows full.
                     m_statsBar.Maximum = App.MainWindow.User.UploadLimit;
                     m_point2.Text = App.Config.Language.GetEntry("pico.overview.info.p2");
+                    m_premiumLink.Text = App.Config.Language.GetEntry("pico.overview.info.premium.link");
                     m_statsBar.Value = App.MainWindow.User.UploadCount;
                 }
                 else
