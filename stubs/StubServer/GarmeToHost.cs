@@ -33,8 +33,7 @@ namespace StubServer
             }
             if (parts.Length == 2 && parts[0] == "garmeto")
             {
-                var file = Path.Combine(Folder, Path.GetFileName(Uri.UnescapeDataString(parts[1])));
-                return File.Exists(file) ? Response.File(File.ReadAllBytes(file), "application/octet-stream") : null;
+                return Response.FileIn(Folder, Uri.UnescapeDataString(parts[1]));
             }
             return null;
         }

@@ -183,5 +183,18 @@ namespace StubServer
         {
             return new Response { Status = 200, ContentType = contentType, Body = data };
         }
+
+        /// <summary>
+        /// The file of that name directly in the folder, or null (404) when the folder holds none.
+        /// </summary>
+        public static Response FileIn(string folder, string name)
+        {
+            var file = System.IO.Path.Combine(folder, name);
+            if (!System.IO.File.Exists(file) || System.IO.Path.GetDirectoryName(System.IO.Path.GetFullPath(file)) != System.IO.Path.GetFullPath(folder))
+            {
+                return null;
+            }
+            return File(System.IO.File.ReadAllBytes(file), "application/octet-stream");
+        }
     }
 }

@@ -51,11 +51,7 @@ namespace StubServer
             }
             if (request.Path.StartsWith("/updatedata/fonts/", StringComparison.Ordinal))
             {
-                var file = System.IO.Path.Combine(FontsFolder, Uri.UnescapeDataString(request.Path.Substring("/updatedata/fonts/".Length)));
-                if (File.Exists(file) && System.IO.Path.GetDirectoryName(System.IO.Path.GetFullPath(file)) == System.IO.Path.GetFullPath(FontsFolder))
-                {
-                    return Response.File(File.ReadAllBytes(file), "application/octet-stream");
-                }
+                return Response.FileIn(FontsFolder, Uri.UnescapeDataString(request.Path.Substring("/updatedata/fonts/".Length)));
             }
             return null;
         }
