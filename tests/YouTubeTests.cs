@@ -36,6 +36,17 @@ namespace Picolino.Tests
         }
 
         [Test]
+        public void DurationMetaTagReadsSecondsMinutesAndHours()
+        {
+            Func<string, string> duration = d => HtmlSmideo.GetDurationFromContent(Page("<meta itemprop=\"duration\" content=\"" + d + "\">"));
+            Assert.AreEqual("00:45", duration("PT45S"));
+            Assert.AreEqual("01:02:03", duration("PT1H2M3S"));
+            Assert.AreEqual("01:15:03", duration("PT75M3S"));
+            // A meta tag that can't be read falls back to the clock times, not to the tag's text.
+            Assert.AreEqual("00:00", duration("soon"));
+        }
+
+        [Test]
         public void DownloadUrlComesFromTheEmbedFlashvars()
         {
             var map = "url=http://v.example/videoplayback?itag=22&fallback_host=f.example,url=http://w.example/videoplayback?itag=5&fallback_host=g.example";
@@ -66,6 +77,13 @@ namespace Picolino.Tests
             StringAssert.Contains("itag=37&", url);
             StringAssert.EndsWith("signature=S37", url);
             StringAssert.DoesNotContain("quality", url);
+
+            // Only the lowest quality offered, and a stream signed in its own URL.
+            html = Page("\"url_encoded_fmt_stream_map\": \"" + stream("small", "5") + "\"");
+            StringAssert.EndsWith("signature=S5", Html.GetYouTubeDownloadUrl(html));
+            html = Page("\"url_encoded_fmt_stream_map\": \"quality=medium\\u0026url=" + Uri.EscapeDataString("http://m.example/videoplayback?id=8&signature=X") + "\"");
+            Assert.AreEqual("http://m.example/videoplayback?id=8&signature=X", Html.GetYouTubeDownloadUrl(html));
+            Assert.Throws<YouTube.DownloadLinkNotFoundException>(() => Html.GetYouTubeDownloadUrl(Page("<p>no streams</p>")));
         }
 
         [Test]
@@ -85,6 +103,9 @@ namespace Picolino.Tests
             Assert.AreEqual(1280, video.Width);
             Assert.AreEqual(720, video.Height);
             Assert.AreEqual(5, HtmlSmideo.GetFormattedUrlFromVideoUrl("http://v.example/v?itag=5&x=1").Format);
+            Assert.AreEqual(5, HtmlSmideo.GetFormattedUrlFromVideoUrl("http://v.example/v?x=1&itag=5").Format);
+            Assert.AreEqual(136, HtmlSmideo.GetFormattedUrlFromVideoUrl("http://v.example/v?itag=136&x=1").Format);
+            Assert.AreEqual(640 * 360, HtmlSmideo.GetFormattedUrlFromVideoUrl("http://v.example/v?itag=43&x=1").Pixel);
             Assert.AreEqual(0, HtmlSmideo.GetFormattedUrlFromVideoUrl("http://v.example/v?itag=99").Pixel);
             Assert.IsNull(HtmlSmideo.GetFormattedUrlFromVideoUrl("http://v.example/v"));
         }

@@ -16,7 +16,7 @@ namespace YouTube.Dynamic
         /// The fields below hide the base class statics of the same name. Only this class's methods
         /// use them.
         /// </summary>
-        static Regex s_regexHtml = new Regex( "[\\r|\\n|\\r\\|\\t]" );
+        static Regex s_regexHtml = new Regex( "[\\r\\n\\t]" );
         static Regex s_regexTitle = new Regex( @"<title>YouTube- (.*?)</title>",
             RegexOptions.Compiled | RegexOptions.CultureInvariant | RegexOptions.Multiline );
         static Regex s_regexTitleFix = new Regex( string.Format( "[{0}]",
@@ -47,10 +47,11 @@ namespace YouTube.Dynamic
             string[] qualities = new string[] { "small", "medium", "large", "hd1080", "hd720", "hd1080" };
             string url_encoded_fmt_stream_map = "\"url_encoded_fmt_stream_map\": \"";
             int startIndex = html.IndexOf( url_encoded_fmt_stream_map );
+            if( startIndex < 0 ) throw new DownloadLinkNotFoundException();
             int endIndex = html.IndexOf( '"', startIndex + url_encoded_fmt_stream_map.Length );
             string encoded_fmt_stream_map = html.Substring( startIndex + url_encoded_fmt_stream_map.Length, endIndex - (startIndex + url_encoded_fmt_stream_map.Length) );
             string[] streams = encoded_fmt_stream_map.Split( ',' );
-            int currentBestFormat = 0;
+            int currentBestFormat = -1;
             string strDownload = string.Empty;
 
             foreach(string stream in streams)
@@ -90,8 +91,8 @@ namespace YouTube.Dynamic
                     }
                 }
 
-                // Throws KeyNotFoundException when a stream has no "sig".
-                actual += string.Format( "signature={0}", qs["sig"] );
+                // A stream without "sig" keeps its URL as it is, without a signature.
+                actual = qs.ContainsKey( "sig" ) ? actual + string.Format( "signature={0}", qs["sig"] ) : actual.TrimEnd( '&' );
 
                 if( qs.ContainsKey( "quality" ) )
                 {

@@ -13,10 +13,9 @@ namespace YouTube.Dynamic
     public class HtmlSmideo
     {
         /// <summary>
-        /// The character class strips every '|' and '\' as well as CR, LF and tab, because the bars
-        /// and backslashes inside the brackets are literal.
+        /// Matches CR, LF and tab.
         /// </summary>
-        static Regex s_regexHtml = new Regex( "[\\r|\\n|\\r\\|\\t]" );
+        static Regex s_regexHtml = new Regex( "[\\r\\n\\t]" );
         static Regex s_regexTitle = new Regex(@"<meta name=""title"" content=""(.*)""",
             RegexOptions.Compiled | RegexOptions.CultureInvariant | RegexOptions.Multiline);
         /// <summary>
@@ -36,7 +35,7 @@ namespace YouTube.Dynamic
             RegexOptions.Compiled | RegexOptions.CultureInvariant | RegexOptions.Multiline);
         
         /// <summary>
-        /// Removes newlines, tabs, bars and backslashes from the page text.
+        /// Removes newlines and tabs from the page text.
         /// </summary>
         public static string Replace( string html )
         {
@@ -50,10 +49,9 @@ namespace YouTube.Dynamic
             {
                 strContent = match.Groups[ 1 ].ToString();
             }
-            // Turns a protocol-relative link into http. Replace affects every "//" in the string,
-            // not just the leading one.
+            // Turns a protocol-relative link into http.
             if( strContent.StartsWith( "//" ) )
-                strContent = strContent.Replace( "//", "http://" );
+                strContent = "http:" + strContent;
             return strContent;
         }
         /// <summary>
@@ -78,16 +76,15 @@ namespace YouTube.Dynamic
                     }
                     // search from meta tag
                     strDurration = strDurration.Substring( strDurration.IndexOf( "content=\"" ) + 9 );
-                    strDurration = strDurration.TrimStart( 'P', 'T', '"' );
-                    strDurration = strDurration.TrimEnd( 'S', '"' );
-                    String[] timeparts = strDurration.Split( 'M' );
-                    TimeSpan dura = new TimeSpan( 0, 0, Int32.Parse( timeparts[ 0 ] ), Int32.Parse( timeparts[ 1 ] ), 0 );
-                    // Minutes above 59 roll into hours and are dropped, so 75M is returned as
-                    // "15".
+                    strDurration = strDurration.Trim( '"' );
+                    // An ISO 8601 duration such as PT45S, PT4M13S or PT1H2M3S; minutes above 59
+                    // roll into hours, which lead as "hh:" when there are any.
+                    TimeSpan dura = System.Xml.XmlConvert.ToTimeSpan( strDurration );
+                    string hours = dura.TotalHours >= 1 ? ((int)dura.TotalHours).ToString( "00" ) + ":" : "";
                     if( dura.Minutes < 10 )
-                        strDurration = "0" + dura.Minutes;
+                        strDurration = hours + "0" + dura.Minutes;
                     else
-                        strDurration = dura.Minutes.ToString();
+                        strDurration = hours + dura.Minutes.ToString();
                     if( dura.Seconds < 10 )
                         strDurration += ":0" + dura.Seconds;
                     else
@@ -97,6 +94,9 @@ namespace YouTube.Dynamic
             }
             catch( Exception )
             {
+                // An unreadable meta tag falls back to the clock times.
+                strDurration = "00:00";
+                collection = s_regexDuration2.Matches( content );
             } if( collection.Count == 0 )
                 collection = s_regexDuration.Matches( content );
             foreach( Match match in collection )
@@ -120,15 +120,14 @@ namespace YouTube.Dynamic
             return strTitle;
         }
         /// <summary>
-        /// Reads the two characters after "itag=" as the format code. For "itag=5&amp;", the result
-        /// is "5&amp;", which trims to 5.
+        /// Reads the digits after "itag=" as the format code. For "itag=5&amp;", the result is 5.
         /// </summary>
         public static YouTubeVideoUrl GetFormattedUrlFromVideoUrl( string videourl, string originalUrl = null )
         {
             int indexOfItag = videourl.IndexOf( "itag" );
             // A match at index 0 is treated the same as no match.
             if( indexOfItag <= 0 ) return null;
-            string format = videourl.Substring( indexOfItag + "itag".Length + 1, 2 );
+            string format = new string( videourl.Skip( indexOfItag + "itag".Length + 1 ).TakeWhile( char.IsDigit ).ToArray() );
             format = format.TrimEnd( '&' );
 
             int iformat = 0;
@@ -187,16 +186,16 @@ namespace YouTube.Dynamic
         /// </summary>
         public static string GetYouTubeDownloadUrlv2(string html)
         {
-            // A higher index means a better match. A match at index 0 ("small") is never selected,
-            // because currentBestFormat starts at 0.
+            // A higher index means a better match; currentBestFormat starts below the first one.
             string[] qualities = new string[] { "quality=small", "quality=medium", "quality=large", "quality=hd1080", "quality=hd720", "quality=hd1080" };
             List<string> result = new List<string>();
             string url_encoded_fmt_stream_map = "\"url_encoded_fmt_stream_map\": \"";
             int startIndex = html.IndexOf(url_encoded_fmt_stream_map);
+            if (startIndex < 0) throw new DownloadLinkNotFoundException();
             int endIndex = html.IndexOf('"', startIndex + url_encoded_fmt_stream_map.Length);
             string encoded_fmt_stream_map = html.Substring(startIndex + url_encoded_fmt_stream_map.Length, endIndex - (startIndex + url_encoded_fmt_stream_map.Length));
             string[] streams = encoded_fmt_stream_map.Split(',');
-            int currentBestFormat = 0;
+            int currentBestFormat = -1;
             string strDownload = string.Empty;
             foreach (string stream in streams)
             {
@@ -225,6 +224,8 @@ namespace YouTube.Dynamic
                 }
             }
 
+            // With no known quality, the first stream is taken.
+            if (strDownload.Length == 0 && result.Count > 0) strDownload = result[0];
             return strDownload;
         }
         /// <summary>

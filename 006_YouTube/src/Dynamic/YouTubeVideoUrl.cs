@@ -46,8 +46,8 @@ namespace YouTube.Dynamic
             Url = new Uri(url);
             Format = format;
             
-            // Several codes share a size (35, 43 and 44 are all 854x480), so Pixel alone cannot
-            // tell those formats apart.
+            // Several codes share a size (35 and 44 are both 854x480), so Pixel alone cannot tell
+            // those formats apart.
             if(format == 5)
             {
                 Width = 400;
@@ -90,8 +90,8 @@ namespace YouTube.Dynamic
             }
             else if(format == 43)
             {
-                Width = 854;
-                Height = 480;                
+                Width = 640;
+                Height = 360;                
             }
             else if(format == 45)
             {
