@@ -124,11 +124,11 @@ namespace Picolino.Tests
         public void FontErrorsAreRecognisedInGermanAndEnglish()
         {
             string font;
-            Assert.IsTrue(IsFontError("System.ArgumentException - Font 'Segoe UI' does not support style 'Regular'.", out font));
+            Assert.IsTrue(IsFontError("Font 'Segoe UI' does not support style 'Regular'.", out font));
             Assert.AreEqual("Segoe UI", font);
-            Assert.IsTrue(IsFontError("System.ArgumentException - Die Schriftart Segoe UI unterstützt das Format Regular nicht.", out font));
+            Assert.IsTrue(IsFontError("Die Schriftart Segoe UI unterstützt das Format Regular nicht.", out font));
             Assert.AreEqual("Segoe UI", font);
-            Assert.IsFalse(IsFontError("System.ArgumentException - Value does not fall within the expected range.", out font));
+            Assert.IsFalse(IsFontError("Value does not fall within the expected range.", out font));
         }
 
         [Test]
@@ -152,6 +152,8 @@ namespace Picolino.Tests
                 WithDialog<FontsDownloadForm>(() => result = (bool)check.Invoke(manager, new object[] { "picotest" }),
                     form => ((Button)Find(form, "btnInstall")).PerformClick());
                 Assert.IsTrue(result);
+                // The index, which names the files and their hashes, came over https.
+                CollectionAssert.Contains(StubServer.HttpsToStub.Asked, new Uri("https://www.updates.example/updatedata/fonts/fontsindex.xml"));
                 // Mono starts the installer through the shell and does not wait for it.
                 for (var i = 0; i < 100 && !File.Exists(Path.Combine(fonts, "Picotest-Regular.ttf")); i++) Thread.Sleep(100);
                 Thread.Sleep(200);

@@ -29,6 +29,7 @@ namespace Picolino.Tests
             Server = new StubServer.Server(FreePort(), Path.Combine(Home, "stubs"));
             Server.Start();
             UseProxy(Server.ProxyAddress);
+            WebRequest.RegisterPrefix("https://www.updates.example/", new StubServer.HttpsToStub());
         }
 
         [OneTimeTearDown]

@@ -128,7 +128,7 @@ namespace DradeRia
 
                 // read info from net
                 var fontsIndexDoc = new XmlDocument();
-                using (var reader = new XmlTextReader("http://www.updates.example/updatedata/fonts/fontsindex.xml"))
+                using (var reader = new XmlTextReader("https://www.updates.example/updatedata/fonts/fontsindex.xml"))
                 {
                     reader.DtdProcessing = DtdProcessing.Ignore;
                     fontsIndexDoc.Load(reader);
@@ -212,7 +212,7 @@ namespace DradeRia
                 var fileName = url.Replace("http://www.updates.example/updatedata/fonts/", "");
                 var localFile = System.Windows.Forms.Application.StartupPath + @"\fonts\" + fileName;
 
-                var md5 = new MD5CryptoServiceProvider();
+                using (var md5 = new MD5CryptoServiceProvider())
                 using (var stream = File.OpenRead(localFile))
                 {
                     var bHash = md5.ComputeHash(stream);
@@ -265,7 +265,8 @@ namespace DradeRia
         {
             try
             {
-                var message = e.Message;
+                // The patterns start with the type name, as GetMessage writes it.
+                var message = e.GetType().FullName + " - " + e.Message;
 
                 var isGermanError = new Regex(@"System.ArgumentException - Die Schriftart [\w\s]+ unters");
                 var isEnglishError = new Regex(@"System.ArgumentException - Font [\\]?[']?[\w\s]+[\\]?[']? does not support style");

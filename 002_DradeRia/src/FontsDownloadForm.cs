@@ -206,6 +206,7 @@ namespace DradeRia
             var appPath = System.Windows.Forms.Application.StartupPath + @"\AbFontInstaller.exe";
             if (!File.Exists(appPath))
             {
+                Close();
                 return;
             }
 
