@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
+using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
+using System.Threading;
 using System.Xml.Linq;
 using AbCommons.Encryption;
 using AbCommons.Enums;
@@ -93,9 +96,35 @@ namespace Picolino.Tests
             var comparison = new CommandComparison<XElement>();
             commands.Sort(comparison);
             CollectionAssert.AreEqual(new[] { "C", "B", "E", "A" }, commands.Select(e => e.Name.LocalName).ToArray());
-            // A missing order, or one that is no number, counts as 0, and then the other one is not read.
-            Assert.AreEqual(0, comparison.Compare(XElement.Parse("<D order=\"x\"/>"), commands.Last()));
+            // A missing order, or one that is no number, counts as 0, on either side.
+            Assert.AreEqual(-3, comparison.Compare(XElement.Parse("<D order=\"x\"/>"), commands.Last()));
+            Assert.AreEqual(-3, comparison.Compare(XElement.Parse("<D/>"), commands.Last()));
             Assert.AreEqual(3, comparison.Compare(commands.Last(), XElement.Parse("<D/>")));
+        }
+
+        class Commanded : GarmeToCall
+        {
+            public void Handle(params XElement[] commands)
+            {
+                Commands.AddRange(commands);
+                HandleCommands();
+            }
+        }
+
+        [Test]
+        public void DownloadFileFromSavesTheFileUnderItsNameInTheAppFolder()
+        {
+            AppHostTests.FreshStart();
+            Directory.CreateDirectory(AppHostTests.LocalAppFolder);
+            File.WriteAllText(Path.Combine(StubServerFixture.Server.GarmeTo.Folder, "notes.txt"), "hello");
+
+            var call = new Commanded();
+            var completed = new ManualResetEvent(false);
+            call.DownloadOfFileCompleted += (s, e) => completed.Set();
+            call.Handle(XElement.Parse("<DownloadFileFrom>http://api.obrotia.de/garmeto/notes.txt</DownloadFileFrom>"));
+
+            Assert.IsTrue(completed.WaitOne(10000));
+            Assert.AreEqual("hello", File.ReadAllText(Path.Combine(AppHostTests.LocalAppFolder, "notes.txt")));
         }
 
         [Test]
@@ -106,9 +135,14 @@ namespace Picolino.Tests
             var english = LanguageStrings.Instance;
             Assert.AreEqual("New Version", english.NeueVersion);
             Assert.AreEqual("Ignore this type of notification", english.IgnoreThisTypeOfNotification);
+            var changed = new List<string>();
+            english.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
 
             AppHost.Language = AppHostTests.Language("de", "German");
-            Assert.AreNotSame(english, LanguageStrings.Instance);
+            // Bindings hold the instance they were given: it takes the new texts and says so.
+            Assert.AreSame(english, LanguageStrings.Instance);
+            Assert.AreEqual("Neue Version", english.NeueVersion);
+            CollectionAssert.Contains(changed, "NeueVersion");
             Assert.AreEqual("Neue Version", LanguageStrings.Instance.NeueVersion);
             Assert.AreEqual("Ignore this type of notification", LanguageStrings.Instance.IgnoreThisTypeOfNotification);
 

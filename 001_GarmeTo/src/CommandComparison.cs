@@ -23,21 +23,17 @@ namespace GarmeTo
         /// </returns>
         public int Compare(XElement x, XElement y)
         {
-            // Missing, blank or non-numeric "order" values count as 0. If x's value cannot be
-            // parsed, y's value is never read, so the result is 0 minus 0, which reports them as
-            // equal.
+            // Missing, blank or non-numeric "order" values count as 0; each side is read on its own.
             int xInt = 0;
             int yInt = 0;
 
             if (x.HasAttributes && x.Attribute("order") != null && !string.IsNullOrWhiteSpace(x.Attribute("order").Value))
             {
-                if (int.TryParse(x.Attribute("order").Value, out xInt))
-                {
-                    if (y.HasAttributes && y.Attribute("order") != null && !string.IsNullOrWhiteSpace(y.Attribute("order").Value))
-                    {
-                        int.TryParse(y.Attribute("order").Value, out yInt);
-                    }
-                }
+                int.TryParse(x.Attribute("order").Value, out xInt);
+            }
+            if (y.HasAttributes && y.Attribute("order") != null && !string.IsNullOrWhiteSpace(y.Attribute("order").Value))
+            {
+                int.TryParse(y.Attribute("order").Value, out yInt);
             }
 
             // The subtraction can overflow for order values far apart, e.g. int.MaxValue minus -1,

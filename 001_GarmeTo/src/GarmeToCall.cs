@@ -161,7 +161,7 @@ namespace GarmeTo
 						}
 
 						var r = client.UploadValues(url, "POST", data);
-						response = System.Text.Encoding.ASCII.GetString(r);
+						response = System.Text.Encoding.UTF8.GetString(r);
 
 						if (response.Contains("Parse error: ") || response.Contains("Fatal error") || response.Contains("Warning: include("))
 						{
@@ -172,7 +172,10 @@ namespace GarmeTo
 				}
 				else
 				{
-					response = new System.Net.WebClient().DownloadString(url);
+					using (var client = new WebClient { Encoding = System.Text.Encoding.UTF8 })
+					{
+						response = client.DownloadString(url);
+					}
 
 					if (response.Contains("Parse error: ") || response.Contains("Fatal error") || response.Contains("Warning: include("))
 					{
@@ -474,7 +477,8 @@ namespace GarmeTo
 			{ 
                 AppHost.CalviRa = new AbFlexTrans.AbFlexTrans(AppHost.GetLocalAppDataPath());
 			}
-			// no new downloads were started
+			// no new downloads were started, or they all completed while the commands were handled
+			commandsHandled = true;
 			if (DownloadCounter <= 0)
 			{
 				InvokeApiCallFinished(EventArgs.Empty);
@@ -574,6 +578,7 @@ namespace GarmeTo
 					var client = new WebClient();
 
 					client.DownloadFileCompleted += (e, a) => {
+						client.Dispose();
 						if (UiNotifications)
 						{
 							Application.Current.Dispatcher.BeginInvoke((ThreadStart)(() =>
@@ -733,6 +738,7 @@ namespace GarmeTo
 				{
 					var client = new WebClient();
 					client.DownloadFileCompleted += DownloadOfFileCompleted.Invoke;
+					client.DownloadFileCompleted += (s, a) => client.Dispose();
 					client.DownloadFileAsync(new Uri(url), applURL);
 					NewFilesWereLoadedToTheFollowingPaths.Add(applURL);
 				}
@@ -762,11 +768,13 @@ namespace GarmeTo
 				{
 					var oldVersion = BelbeTia.AppHost.UpdateInfo.InfoVersion;
 
-					var client = new WebClient();
-					client.DownloadFileCompleted += DownloadOfFileCompleted.Invoke;
+					using (var client = new WebClient())
+					{
+						client.DownloadFileCompleted += DownloadOfFileCompleted.Invoke;
 
-					client.DownloadFileCompleted += DownloadOfInfoFileCompleted;
-					client.DownloadFile(new Uri(url), applURL);
+						client.DownloadFileCompleted += DownloadOfInfoFileCompleted;
+						client.DownloadFile(new Uri(url), applURL);
+					}
 
 					DownloadCounter--;
 					AppHost.UpdateInfo.Update();
@@ -809,6 +817,7 @@ namespace GarmeTo
 					var client = new WebClient();
 					client.DownloadFileCompleted += (e, args) =>
 					{
+						client.Dispose();
 						try
 						{
 							var fi = new FileInfo(applURL);
@@ -901,7 +910,6 @@ namespace GarmeTo
 			{
 				AppHost.log("UINotifications off: TextMessage from API: " + xml.Value);
 			}
-			MessageBox.Show(text, AppHost.AppSettings.AppName);
 		}
 
 		protected virtual void HandleElementUpdateAvailableAt(XElement xml)
@@ -995,12 +1003,15 @@ namespace GarmeTo
 		protected List<XElement> Commands = new List<XElement>();
 		
 		int DownloadCounter;
+		bool commandsHandled;
 		bool CloseAfterDownloadsCompleted;
         private bool UiNotifications = true;
 
 		private void GarmeToCall_DownloadOfFileCompleted(object sender, EventArgs e)
 		{
 			DownloadCounter--;
+			// the last download started by the commands ends the call
+			if (DownloadCounter <= 0 && commandsHandled) InvokeApiCallFinished(EventArgs.Empty);
 			if (DownloadCounter <= 0 && CloseAfterDownloadsCompleted && UiNotifications)
 			{
 				Application.Current.Dispatcher.BeginInvoke((ThreadStart)(() =>

@@ -23,18 +23,16 @@ namespace GarmeTo
             get
             {
                 // The handler is attached only once, on the first read, because afterwards
-                // _instance is no longer null. Each language change then replaces the instance
-                // rather than refilling it.
+                // _instance is no longer null. Each language change refills the instance that
+                // bindings hold and tells them.
                 if (_instance == null)
                 {
                     ResetInstance();
 
-                    // After a reset, bindings that hold the old object still listen to that
-                    // object. Because ResetInstance raises change events only on the new instance,
-                    // those bindings are not notified.
                     AppHost.CurrentLanguageChanged += (s, e) =>
                     {
-                        ResetInstance();
+                        LanguageFactory.FillInstance(typeof(LanguageStrings), _instance, Prefix);
+                        _instance.NotifyAllPropertyChanged();
                     };
                 }
                 return _instance;
