@@ -19,8 +19,8 @@ namespace OfficeMenu
             // twice.
             if (m_blinked == false)
             {
-                ActivType = ImageTypes.MouseOver;
                 m_blinked = true;
+                SetActivType();
                 (this.FindResource("Blink") as System.Windows.Media.Animation.Storyboard).Begin(this);
             }
         }

@@ -52,9 +52,14 @@ namespace OfficeMenu
             }
             set
             {
-                // The indexer setter raises neither Added nor Removed, so replacing an element
-                // leaves the old button shown.
+                // Replacing an element is a removal and an insertion, so the Menu swaps the button.
+                T tmpItem = m_items[index];
                 m_items[index] = value;
+
+                if (Removed != null)
+                    Removed(this, tmpItem);
+                if (Added != null)
+                    Added(this, value);
             }
         }
 

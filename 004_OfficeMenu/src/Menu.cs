@@ -8,19 +8,39 @@ namespace OfficeMenu
     public partial class Menu : UserControl
     {
  
-        public ItemList<MenuItem> Items { get; set; }
+        private ItemList<MenuItem> m_items;
+
+        /// <summary>
+        /// The buttons follow whichever list is set here: the old list's buttons go, the new
+        /// list's entries get theirs.
+        /// </summary>
+        public ItemList<MenuItem> Items
+        {
+            get { return m_items; }
+            set
+            {
+                if (m_items != null)
+                {
+                    m_items.Added -= new ItemList<MenuItem>.ItemEventHander(Items_Added);
+                    m_items.Removed -= new ItemList<MenuItem>.ItemEventHander(Items_Removed);
+                    foreach (MenuItem item in m_items) Items_Removed(m_items, item);
+                }
+                m_items = value;
+                m_items.Added += new ItemList<MenuItem>.ItemEventHander(Items_Added);
+                m_items.Removed += new ItemList<MenuItem>.ItemEventHander(Items_Removed);
+                foreach (MenuItem item in m_items) Items_Added(m_items, item);
+            }
+        }
         
         
         private Item m_activItem;
 
         public Menu()
         {
-            // Items is created before the handlers are attached below; items added in between
-            // would get no button.
+            // The Items setter attaches the handlers; the list stays empty until the stack panel
+            // exists.
             Items = new ItemList<MenuItem>();
             InitializeComponent();
-            Items.Added += new ItemList<MenuItem>.ItemEventHander(Items_Added);
-            Items.Removed += new ItemList<MenuItem>.ItemEventHander(Items_Removed);
         }
 
         void Items_Removed(ItemList<MenuItem> sender, MenuItem item)
@@ -30,12 +50,11 @@ namespace OfficeMenu
 
         void Items_Added(ItemList<MenuItem> sender, MenuItem item)
         {
-           // Each added MenuItem gets a fresh Item; its visual order follows the order of Add
-           // calls, not the list index used by Insert.
+           // Each added MenuItem gets a fresh Item, placed at the entry's list index.
            item.Item = new Item();
            item.Item.MenuItem = item;
            item.Item.ToggleOn += new EventHandler(Item_ToggleOn);
-           m_stackPanel.Children.Add(item.Item);
+           m_stackPanel.Children.Insert(sender.IndexOf(item), item.Item);
         }
 
         void Item_ToggleOn(object sender, EventArgs e)
