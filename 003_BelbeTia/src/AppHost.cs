@@ -512,9 +512,9 @@ namespace BelbeTia
         /// <param name="s"></param>
         public static void log(string s)
         {
-            // Passes the method name as a string, so it binds to the params overload, which logs
-            // "[Method name]: s".
-            log(s, new StackFrame(stackPeek).GetMethod().Name);
+            // Passes the calling method's name as a string, so it binds to the params overload,
+            // which logs "[Method name]: s".
+            log(s, new StackFrame(stackPeek - 1).GetMethod().Name);
         }
 
         /// <summary>
@@ -529,8 +529,7 @@ namespace BelbeTia
             {
                 string MethodName = callingStackFrame.GetMethod().Name;
                 int lineNumber = callingStackFrame.GetFileLineNumber();
-                // Gives the StackFrame type itself, not the calling method's declaring type.
-                Type type = callingStackFrame.GetType();
+                Type type = callingStackFrame.GetMethod().DeclaringType;
                 //Sometimes the filelinenumber cannot be determined, therefore printing it if it is 0 looks bad in the logfile
                 if(lineNumber == 0) //This is the indicator for ILMerged variants. When a 0 is in the stackframe.getlinenumber it means it is a ILMerged variant so the linenumber cannot be read.
                 {
@@ -647,7 +646,7 @@ namespace BelbeTia
         /// <param name="parameters"></param>
         public static void log(string tobeloggedstring, params string[] parameters)
         {
-            StackFrame callingStackFrame = new StackFrame(stackPeek);
+            StackFrame callingStackFrame = new StackFrame(stackPeek, true);
             int len = parameters.Length + 1;
             // The message is placed last so loggingFormatWithoutMetadata uses parameters[0] as {0}
             // and the message as {1}; extra parameters are ignored.
@@ -659,7 +658,8 @@ namespace BelbeTia
 
         public static void log(Exception ex)
         {
-            StackFrame callingStackFrame = new StackFrame(stackPeek);
+            // Called directly, so the caller is one frame up.
+            StackFrame callingStackFrame = new StackFrame(stackPeek - 1, true);
             // Exceptions are always written to the file, even with logging turned off.
             log(ex.Message, callingStackFrame, forceWritingInLogFile: true);
             log(ex.StackTrace, callingStackFrame, forceWritingInLogFile: true);
