@@ -55,8 +55,8 @@ namespace Picolino
         public static Uri ScaleImage(Uri uri, string outPutFile, int maxPixel)
         {
             var bmpImage = new BitmapImage(uri);
-            // The budget is fixed at 1024*768 pixels; for example, 2048x1536 shrinks to 1024x768.
-            var scaledSize = scalePixelByWidth(bmpImage.PixelWidth, bmpImage.PixelHeight, 786432);  //1024*768 = 786432
+            // The budget is maxPixel pixels; for example, 2048x1536 with 1024*768 shrinks to 1024x768.
+            var scaledSize = scalePixelByWidth(bmpImage.PixelWidth, bmpImage.PixelHeight, maxPixel);
             // Images already within the budget are re-encoded at their original size.
             if (bmpImage.PixelWidth > scaledSize.Width)
             {

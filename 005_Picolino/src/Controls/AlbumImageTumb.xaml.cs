@@ -83,9 +83,9 @@ namespace Picolino.Controls {
 		private void m_comment_MouseDown(object sender, MouseButtonEventArgs e) {
 			// The result is written back to the Image, which marks it Changed if the text differs.
 			this.Comment = ImageComment.GetCommentFromDialog(this.m_img, Comment);
-			// If the bitmap source differs from the image path, the thumbnail is rebuilt and the
+			// If the bitmap source differs from the image's URI, the thumbnail is rebuilt and the
 			// image is marked Updated.
-			if (((this.Source as BitmapImage).UriSource.AbsoluteUri) != this.m_img.Uri.AbsolutePath) {
+			if (((this.Source as BitmapImage).UriSource.AbsoluteUri) != this.m_img.Uri.AbsoluteUri) {
 				var bitmap = new BitmapImage();
 				bitmap.BeginInit();
 				bitmap.DecodePixelWidth = 88;

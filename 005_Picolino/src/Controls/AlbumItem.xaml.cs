@@ -54,8 +54,11 @@ namespace Picolino.Controls {
 		
 		public AlbumItem() {
 			InitializeComponent();
-			// Texts are set once now and again on every LanguageChanged event.
-			App.Config.LanguageChanged += (s, e) => { setLang(); };
+			// Texts are set once now and again on every LanguageChanged event while the item is
+			// loaded.
+			EventHandler languageChanged = (s, e) => { setLang(); };
+			Loaded += (s, e) => { App.Config.LanguageChanged += languageChanged; setLang(); };
+			Unloaded += (s, e) => { App.Config.LanguageChanged -= languageChanged; };
 			this.setLang();
 		}
 		private void setLang() {
@@ -137,16 +140,16 @@ namespace Picolino.Controls {
 		private void StackPanel_MouseDown_2(object sender, MouseButtonEventArgs e) {
 			// The localized text receives the album name as {0} and the link as {1} before being
 			// escaped into the status parameter.
-			Utils.CreateProcess(String.Format("http://twitter.com/?status={0}",Uri.EscapeUriString(String.Format(App.Config.Language.GetEntry("pico.msg.twitter.text"), this.Album.Name, this.m_weblink.Text))));
+			Utils.CreateProcess(String.Format("http://twitter.com/?status={0}",Uri.EscapeDataString(String.Format(App.Config.Language.GetEntry("pico.msg.twitter.text"), this.Album.Name, this.m_weblink.Text))));
 		}
 
 		private void StackPanel_MouseDown_3(object sender, MouseButtonEventArgs e) {
-			Utils.CreateProcess(String.Format("http://www.facebook.com/share.php?u={0}", Uri.EscapeUriString(this.m_weblink.Text)));
+			Utils.CreateProcess(String.Format("http://www.facebook.com/share.php?u={0}", Uri.EscapeDataString(this.m_weblink.Text)));
 		}
 
 		private void StackPanel_MouseDown_4(object sender, MouseButtonEventArgs e) {
 			// Both the link and the user's e-mail address are escaped into the query.
-			Utils.CreateProcess(String.Format("http://photoshare.example/email.php?link={0}&from={1}", Uri.EscapeUriString(this.m_weblink.Text), Uri.EscapeUriString(App.MainWindow.User.Email)));
+			Utils.CreateProcess(String.Format("http://photoshare.example/email.php?link={0}&from={1}", Uri.EscapeDataString(this.m_weblink.Text), Uri.EscapeDataString(App.MainWindow.User.Email)));
 		}
 	}
 }

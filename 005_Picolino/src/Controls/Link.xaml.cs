@@ -23,8 +23,7 @@ namespace Picolino.Controls {
 			// The brush is set before InitializeComponent so it exists before any mouse event.
 			this.MouseOverBrush = new SolidColorBrush(Color.FromRgb(27,119,204));
 			InitializeComponent();
-			// This copies Foreground as it is now; later changes reach m_text only on MouseLeave.
-			this.m_text.Foreground = this.Foreground;
+			// m_text inherits Foreground from this control, as it is now and as it changes.
 		}
 
 		private void m_text_MouseEnter(object sender, MouseEventArgs e) {
@@ -32,7 +31,7 @@ namespace Picolino.Controls {
 		}
 
 		private void m_text_MouseLeave(object sender, MouseEventArgs e) {
-			this.m_text.Foreground = this.Foreground;
+			this.m_text.ClearValue(TextBlock.ForegroundProperty);
 		}
 
 		private void m_text_MouseUp(object sender, MouseButtonEventArgs e) {

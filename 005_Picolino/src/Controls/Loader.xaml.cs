@@ -30,14 +30,15 @@ namespace Picolino.Controls {
 			// IsLoading makes repeated Start or Stop calls no-ops.
 			if (!IsLoading) {
 				m_isLoading = true;
-				((Storyboard)this.FindResource("mystoryboard")).Begin(this);
+				// Begun controllable, so that Stop can remove it.
+				((Storyboard)this.FindResource("mystoryboard")).Begin(this, true);
 				this.m_in.Begin(this);
 			}
 		}
 		public void Stop() {
 			if (IsLoading) {
 				m_isLoading = false;
-				((Storyboard)this.FindResource("mystoryboard")).Remove();
+				((Storyboard)this.FindResource("mystoryboard")).Remove(this);
 				// Remove stops the rotation, then the image fades out over 0.3 seconds.
 				this.m_out.Begin(this);
 			}
@@ -47,7 +48,7 @@ namespace Picolino.Controls {
 			// The rotation lasts one second and does not repeat on its own, so it is restarted on
 			// each completion while loading.
 			if (IsLoading == true) {
-				((Storyboard)this.FindResource("mystoryboard")).Begin(this);
+				((Storyboard)this.FindResource("mystoryboard")).Begin(this, true);
 			}
 		}
 

@@ -115,9 +115,10 @@ namespace Picolino.Controls
                     m_index = index;
                     ret = true;
                 }
-                else
+                else if (index != m_index)
                 {
-                    // GoTo returns false here; the move happens later in removeElement.
+                    // A page still fading out: GoTo returns false here; the move happens later in
+                    // removeElement. The page already shown needs no move.
                     m_insertAfterRemove.Add(Items[index]);
                 }
             }

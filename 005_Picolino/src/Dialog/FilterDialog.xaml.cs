@@ -35,9 +35,17 @@ namespace Picolino.Dialog
             // Until a filter is picked, the preview is the original, and saving then encodes the
             // original.
             m_new.Source = m_original.Source;
-            App.Config.LanguageChanged += (param0, param1) =>
+            EventHandler languageChanged = (param0, param1) =>
                 {
                     setLang();
+                };
+            App.Config.LanguageChanged += languageChanged;
+            // A closed dialog lets go of the config and of its bitmap.
+            Closed += (param0, param1) =>
+                {
+                    App.Config.LanguageChanged -= languageChanged;
+                    if (m_bitmap != null)
+                        m_bitmap.Dispose();
                 };
             setLang();
         }
@@ -73,7 +81,10 @@ namespace Picolino.Dialog
             encoder.Save(ms);
             // GDI+ needs the source stream open for as long as an Image made by FromStream exists.
             // Copying into a new Bitmap removes that dependency.
-            m_bitmap = new System.Drawing.Bitmap(System.Drawing.Image.FromStream(ms));
+            using (var image = System.Drawing.Image.FromStream(ms))
+            {
+                m_bitmap = new System.Drawing.Bitmap(image);
+            }
 
             // The filter options stay disabled until m_bitmap exists, because every filter handler
             // reads it.
@@ -152,6 +163,7 @@ namespace Picolino.Dialog
         {
             MemoryStream ms = new MemoryStream();
             newImage.Save(ms, System.Drawing.Imaging.ImageFormat.Jpeg);
+            newImage.Dispose();
             // Rewound so the BitmapImage decodes from the start of the JPEG just written.
             ms.Position = 0;
             BitmapImage bi = new BitmapImage();

@@ -15,10 +15,12 @@ namespace Picolino.Dialog
         public ImageComment()
         {
             InitializeComponent();
-            App.Config.LanguageChanged += (param0, param1) =>
+            EventHandler languageChanged = (param0, param1) =>
                 {
                     setLang();
                 };
+            App.Config.LanguageChanged += languageChanged;
+            Closed += (param0, param1) => App.Config.LanguageChanged -= languageChanged;
             setLang();
         }
 

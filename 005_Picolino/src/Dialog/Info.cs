@@ -15,11 +15,13 @@ namespace Picolino.Dialog
 
             var s = App.Config;
             // Keeps the button and checkbox texts in step when the language changes while the
-            // dialog exists.
-            s.LanguageChanged += delegate
+            // dialog is open.
+            System.EventHandler languageChanged = delegate
             {
                 setLang();
             };
+            s.LanguageChanged += languageChanged;
+            Closed += delegate { s.LanguageChanged -= languageChanged; };
             setLang();
         }
 

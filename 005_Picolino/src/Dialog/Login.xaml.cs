@@ -27,7 +27,9 @@ namespace Picolino.Dialog {
 			m_newToOld.Completed += m_newToOld_Completed;
 			m_oldToNew.Completed += m_oldToNew_Completed;
 
-			App.Config.LanguageChanged += (param0, param1) => setLang();
+			EventHandler languageChanged = (param0, param1) => setLang();
+			App.Config.LanguageChanged += languageChanged;
+			Closed += (param0, param1) => App.Config.LanguageChanged -= languageChanged;
 			setLang();
 
 			if (App.LicenseType == LicenseTypeEnum.Lite) {

@@ -47,12 +47,11 @@ namespace Picolino.Pages
             }
             try
             {
-                System.UInt32 mimetype;
-                // The buffer is always passed as 256 bytes. The returned value points to a Unicode
-                // string allocated by the call, so it is read with PtrToStringUni and then
-                // released with FreeCoTaskMem.
-                FindMimeFromData(0, null, buffer, 256, null, 0, out mimetype, 0);
-                System.IntPtr mimeTypePtr = new IntPtr(mimetype);
+                // The buffer is always passed as 256 bytes. The returned pointer, of the process's
+                // width, points to a Unicode string allocated by the call, so it is read with
+                // PtrToStringUni and then released with FreeCoTaskMem.
+                System.IntPtr mimeTypePtr;
+                FindMimeFromData(0, null, buffer, 256, null, 0, out mimeTypePtr, 0);
                 string mime = Marshal.PtrToStringUni(mimeTypePtr);
                 Marshal.FreeCoTaskMem(mimeTypePtr);
                 return mime;
@@ -73,7 +72,7 @@ namespace Picolino.Pages
             System.UInt32 cbSize,
             [MarshalAs(UnmanagedType.LPStr)] System.String pwzMimeProposed,
             System.UInt32 dwMimeFlags,
-            out System.UInt32 ppwzMimeOut,
+            out System.IntPtr ppwzMimeOut,
             System.UInt32 dwReserverd
         );
 

@@ -73,6 +73,8 @@ namespace Picolino.Pages
         private void thread()
         {
             List<Album> albums = new List<Album>();
+            // A load that a newer one replaced adds nothing, even from work already queued.
+            Thread current = Thread.CurrentThread;
 
             // The album list is copied on the UI thread, so the loop below works on its own
             // snapshot, and later changes to the user's collection do not affect it.
@@ -86,7 +88,8 @@ namespace Picolino.Pages
             {
                 this.Dispatcher.Invoke(new ThreadStart(() =>
                 {
-                    m_noItems.Visibility = Visibility.Visible;
+                    if (m_thread == current)
+                        m_noItems.Visibility = Visibility.Visible;
                 }));
                 return;
             }
@@ -98,6 +101,7 @@ namespace Picolino.Pages
                 // elements must be used there.
                 this.Dispatcher.Invoke(new ThreadStart(() =>
                     {
+                        if (m_thread != current) return;
                         AlbumItem item = new AlbumItem() { Album = album };
                         item.Deleted += item_Deleted;
 
@@ -147,6 +151,8 @@ namespace Picolino.Pages
                         // changed. If the update fails, no image changes are applied.
                         if (name != startAlbum.Name || pass != startAlbum.Password)
                         {
+                            string oldName = startAlbum.Name;
+                            string oldPass = startAlbum.Password;
                             startAlbum.Name = name;
                             startAlbum.Password = pass;
 
@@ -156,6 +162,9 @@ namespace Picolino.Pages
                             }
                             catch (Exception e)
                             {
+                                // The service kept the old name and password, and so does the album.
+                                startAlbum.Name = oldName;
+                                startAlbum.Password = oldPass;
                                 Dispatcher.Invoke(new ThreadStart(() =>
                                 {
                                     Dispatcher.Invoke(new ThreadStart(() =>
@@ -182,18 +191,18 @@ namespace Picolino.Pages
                         info.Images = findNewUris(startAlbum.Images, sender.Images);
                         List<Image> oldUris = findOldUris(startAlbum.Images, sender.Images);
 
-                        foreach (Image image in sender.Images)
-                        {
-                            // Images queued for upload are skipped, so only images that stay in
-                            // place get the caption update here.
-                            if (image.Changed && info.Images.IndexOf(image) == -1)
-                            {
-                                startAlbum.UpdatePictureComment(image);
-                            }
-                        }
-
                         try
                         {
+                            foreach (Image image in sender.Images)
+                            {
+                                // Images queued for upload are skipped, so only images that stay in
+                                // place get the caption update here.
+                                if (image.Changed && info.Images.IndexOf(image) == -1)
+                                {
+                                    startAlbum.UpdatePictureComment(image);
+                                }
+                            }
+
                             foreach (Image image in oldUris)
                             {
                                 if (image.IsVideo)

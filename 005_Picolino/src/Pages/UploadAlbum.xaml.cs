@@ -45,12 +45,17 @@ namespace Picolino.Pages
 
         private Stack<Image> m_videos = new Stack<Image>();
 
+        /// <summary>
+        /// Listens to the language while the page is loaded.
+        /// </summary>
+        private readonly EventHandler m_languageChanged;
+
         public UploadAlbum()
         {
             this.InitializeComponent();
             this.m_thread = new Thread(new ThreadStart(this.thread));
             this.m_thread.Start();
-            App.Config.LanguageChanged += new EventHandler(delegate (object sender, EventArgs e) {
+            this.m_languageChanged = new EventHandler(delegate (object sender, EventArgs e) {
                 this.setLang();
             });
             this.setLang();
@@ -192,7 +197,9 @@ namespace Picolino.Pages
                 this.m_sendLoader.Stop();
                 this.m_sendVideoLoader.Stop();
                 this.m_convertLoader.Stop();
-                this.m_account.WaitingForYoutube -= new EventHandler(this.m_account_WaitingForYoutube);
+                // The account is not read yet when converting fails.
+                if (this.m_account != null)
+                    this.m_account.WaitingForYoutube -= new EventHandler(this.m_account_WaitingForYoutube);
             }), new object[0]);
         }
 
@@ -319,21 +326,21 @@ namespace Picolino.Pages
             int i;
             ThreadStart method = null;
             ThreadStart method2 = null;
-            this.m_videos = new Stack<Image>();
-            images = new List<Image>();
-            this.convert(this.m_videos, images);
-            // The account comes from MainWindow, a UI object, so it is read on the Dispatcher
-            // thread.
-            base.Dispatcher.Invoke(new ThreadStart(delegate {
-                this.m_account = App.MainWindow.User;
-                this.m_account.WaitingForYoutube += new EventHandler(this.m_account_WaitingForYoutube);
-            }), new object[0]);
-            // The account must already list an album whose Id matches Source.Id. First throws if
-            // none does.
-            this.m_apialbum = Enumerable.First<Album>((IEnumerable<Album>) Enumerable.Where<Album>((IEnumerable<Album>) this.m_account.Albums, item => (item.Id == this.Source.Id)));
-
             try
             {
+                this.m_videos = new Stack<Image>();
+                images = new List<Image>();
+                this.convert(this.m_videos, images);
+                // The account comes from MainWindow, a UI object, so it is read on the Dispatcher
+                // thread.
+                base.Dispatcher.Invoke(new ThreadStart(delegate {
+                    this.m_account = App.MainWindow.User;
+                    this.m_account.WaitingForYoutube += new EventHandler(this.m_account_WaitingForYoutube);
+                }), new object[0]);
+                // The account must already list an album whose Id matches Source.Id. First throws
+                // if none does, which the handlers below report.
+                this.m_apialbum = Enumerable.First<Album>((IEnumerable<Album>) Enumerable.Where<Album>((IEnumerable<Album>) this.m_account.Albums, item => (item.Id == this.Source.Id)));
+
                 this.guiStartImageSend(images.Count);
                 for (i = 0; i < images.Count; i++)
                 {
@@ -457,7 +464,7 @@ namespace Picolino.Pages
                     {
                         msg = msg + string.Format("\r\n{0}", e.InnerException.Message);
                         // 0x191 is 401. It adds the text from pico.upload.401.error.
-                        if ((e.InnerException is HttpException) && ((e.InnerException as HttpException).ErrorCode == 0x191))
+                        if ((e.InnerException is HttpException) && ((e.InnerException as HttpException).GetHttpCode() == 0x191))
                         {
                             msg = msg + string.Format("\r\n{0}", App.Config.Language.GetEntry("pico.upload.401.error"));
                         }
@@ -511,9 +518,19 @@ namespace Picolino.Pages
             if (ok)
             {
                 System.Threading.ThreadPool.QueueUserWorkItem(delegate {
-                    this.m_account.SetOrder(this.m_apialbum.Id, this.m_order);
-                    this.guiEndVideoUpload();
-                    this.guiUploadIsDone();
+                    try
+                    {
+                        this.m_account.SetOrder(this.m_apialbum.Id, this.m_order);
+                        this.guiEndVideoUpload();
+                        this.guiUploadIsDone();
+                    }
+                    catch (Exception e)
+                    {
+                        this.guiError();
+                        base.Dispatcher.Invoke(new ThreadStart(delegate {
+                            Dialog.ExceptionDialog.Show(e);
+                        }), new object[0]);
+                    }
                 });
             }
             else
@@ -529,6 +546,8 @@ namespace Picolino.Pages
         /// </summary>
         private void m_cancelButton_Click(object sender, RoutedEventArgs e)
         {
+            // Keeps the next queued video from starting.
+            this.m_cancel = true;
             this.m_thread.Abort();
             if (this.m_cancelVideoUpload != null)
             {
@@ -572,16 +591,19 @@ namespace Picolino.Pages
         }
 
         /// <summary>
-        /// MenuOut on load is paired with MenuIn on unload.
+        /// MenuOut on load is paired with MenuIn on unload, and so is the language handler.
         /// </summary>
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
             App.MainWindow.MenuOut();
+            App.Config.LanguageChanged += this.m_languageChanged;
+            this.setLang();
         }
 
         private void UserControl_Unloaded(object sender, RoutedEventArgs e)
         {
             App.MainWindow.MenuIn();
+            App.Config.LanguageChanged -= this.m_languageChanged;
         }
 
         private void StackPanel_MouseDown(object sender, MouseButtonEventArgs e)
@@ -604,18 +626,18 @@ namespace Picolino.Pages
         private void StackPanel_MouseDown_2(object sender, MouseButtonEventArgs e)
         {
             // The tweet text is built from a language template with the album name and the link.
-            Utils.CreateProcess(string.Format("http://twitter.com/?status={0}", Uri.EscapeUriString(string.Format(App.Config.Language.GetEntry("pico.msg.twitter.text"), this.Source.Name, this.m_webLink.Text))));
+            Utils.CreateProcess(string.Format("http://twitter.com/?status={0}", Uri.EscapeDataString(string.Format(App.Config.Language.GetEntry("pico.msg.twitter.text"), this.Source.Name, this.m_webLink.Text))));
         }
 
         private void StackPanel_MouseDown_3(object sender, MouseButtonEventArgs e)
         {
-            Utils.CreateProcess(string.Format("http://www.facebook.com/share.php?u={0}", Uri.EscapeUriString(this.m_webLink.Text)));
+            Utils.CreateProcess(string.Format("http://www.facebook.com/share.php?u={0}", Uri.EscapeDataString(this.m_webLink.Text)));
         }
 
         private void StackPanel_MouseDown_4(object sender, MouseButtonEventArgs e)
         {
             // Passes the album link and the signed-in user's email address as query values.
-            Utils.CreateProcess(string.Format("http://photoalbum.example/email.php?link={0}&from={1}", Uri.EscapeUriString(this.m_webLink.Text), Uri.EscapeUriString(App.MainWindow.User.Email)));
+            Utils.CreateProcess(string.Format("http://photoalbum.example/email.php?link={0}&from={1}", Uri.EscapeDataString(this.m_webLink.Text), Uri.EscapeDataString(App.MainWindow.User.Email)));
         }
 
         /// <summary>
