@@ -116,11 +116,20 @@ namespace Picolino.Controls {
 			if (res == MessageBoxResult.Yes) {
 				ShowDeleting();
 				// Delete runs on a pool thread to keep the UI responsive, and Deleted is raised
-				// back on the UI thread through Dispatcher.Invoke.
+				// back on the UI thread through Dispatcher.Invoke; a failed delete is shown there.
 				ThreadPool.QueueUserWorkItem(delegate {
-					Album.Delete();
+					Exception error = null;
+					try {
+						Album.Delete();
+					} catch (Exception ex) {
+						error = ex;
+					}
 					this.Dispatcher.Invoke(new ThreadStart(delegate {
 						this.Cursor = Cursors.Arrow;
+						if (error != null) {
+							StopDeletingsLoader();
+							Picolino.Dialog.ExceptionDialog.Show(error);
+						}
 						if (this.Deleted != null)
 							Deleted(this,new EventArgs());
 					}));
