@@ -128,7 +128,6 @@ namespace YouTube.Dynamic
             // A match at index 0 is treated the same as no match.
             if( indexOfItag <= 0 ) return null;
             string format = new string( videourl.Skip( indexOfItag + "itag".Length + 1 ).TakeWhile( char.IsDigit ).ToArray() );
-            format = format.TrimEnd( '&' );
 
             int iformat = 0;
 
