@@ -56,7 +56,7 @@ namespace Picolino.Tests
         static string SourceFolder()
         {
             var folder = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-            while (!Directory.Exists(Path.Combine(folder.FullName, "005_Picolino"))) folder = folder.Parent;
+            while (!Directory.Exists(Path.Combine(folder.FullName, "Picolino"))) folder = folder.Parent;
             return folder.FullName;
         }
 
@@ -65,13 +65,13 @@ namespace Picolino.Tests
         public void ShippedLanguageHoldsEveryKeyTheCodeReads(string file, string culture)
         {
             var root = SourceFolder();
-            var keys = new[] { "005_Picolino", "002_DradeRia" }
+            var keys = new[] { "Picolino", "DradeRia" }
                 .SelectMany(part => Directory.GetFiles(Path.Combine(root, part), "*.cs", SearchOption.AllDirectories))
                 .SelectMany(source => Regex.Matches(File.ReadAllText(source), "\"((pico|AbCore\\.DradeRia)\\.[A-Za-z0-9._]+)\"").Cast<Match>())
                 .Select(m => m.Groups[1].Value).Distinct().ToList();
             Assert.Greater(keys.Count, 100);
 
-            var language = new AbFlexTrans.LanguageInfo(new Uri(Path.Combine(root, "005_Picolino", "src", "lang", file)));
+            var language = new AbFlexTrans.LanguageInfo(new Uri(Path.Combine(root, "Picolino", "lang", file)));
             Assert.AreEqual(culture, language.LanguageCultureName);
             CollectionAssert.IsEmpty(keys.Where(k => string.IsNullOrEmpty(language.GetEntry(k))));
         }
