@@ -196,13 +196,13 @@ namespace BelbeTia
         #region Language
 
         private static AbFlexTrans.AbFlexTrans _m_aft;
-        public static AbFlexTrans.AbFlexTrans CalviRa
+        public static AbFlexTrans.AbFlexTrans AbFlexTrans
         {
             get
             {
                 if(_m_aft == null)
                 {
-                    // Set the Working-directory for CalviRa now, so packs can be loaded from the user-folder.
+                    // Set the Working-directory for AbFlexTrans now, so packs can be loaded from the user-folder.
                     String workingDirectory = AppHost.GetLocalAppDataPath();
                     // Throws when AppName is empty outside the designer, because
                     // GetLocalAppDataPath checks it.
@@ -228,7 +228,7 @@ namespace BelbeTia
 
                     // If not successful, get an alternative.
                     if(s_language == null)
-                        s_language = CalviRa.GetBestLanguageAutoGuess();
+                        s_language = AbFlexTrans.GetBestLanguageAutoGuess();
 
                     // If that fails: return an empty/the English lang.
                     if(s_language == null)
@@ -273,7 +273,7 @@ namespace BelbeTia
             LanguageInfo foundLanguage = null;
             // Iterates over a copy so the collection can change during the loop; with duplicate
             // names the last match wins, and no match returns null.
-            foreach(LanguageInfo languageInfo in CalviRa.AllLanguages.ToArray())
+            foreach(LanguageInfo languageInfo in AbFlexTrans.AllLanguages.ToArray())
             {
                 if(languageInfo.LanguageName == languagename)
                 {
@@ -285,7 +285,7 @@ namespace BelbeTia
 
         public static LanguageInfo[] GetLanguages()
         {
-            return CalviRa.AllLanguages.ToArray();
+            return AbFlexTrans.AllLanguages.ToArray();
         }
 
         public static BugReportManager s_bugReporter = null;

@@ -95,7 +95,7 @@ namespace GarmeTo
 
 			var l = "";
 			var first = true;
-			foreach (var language in AppHost.CalviRa.AllLanguages)
+			foreach (var language in AppHost.AbFlexTrans.AllLanguages)
 			{
 				if (!first) l += ";";
 				else first = false;
@@ -475,7 +475,7 @@ namespace GarmeTo
 
 			if (abflexTransNeedsUpdating)
 			{ 
-                AppHost.CalviRa = new AbFlexTrans.AbFlexTrans(AppHost.GetLocalAppDataPath());
+                AppHost.AbFlexTrans = new AbFlexTrans.AbFlexTrans(AppHost.GetLocalAppDataPath());
 			}
 			// no new downloads were started, or they all completed while the commands were handled
 			commandsHandled = true;

@@ -37,7 +37,7 @@ namespace Picolino.Tests
             AppHost.AppSettings.OverrideAffiliate = "";
             AppHost.LicenseType = license;
             AppHost.Keeper = null;
-            AppHost.CalviRa = null;
+            AppHost.AbFlexTrans = null;
             ForgetLanguageAndAffiliate();
         }
 
@@ -62,7 +62,7 @@ namespace Picolino.Tests
             var folder = Path.Combine(LocalAppFolder, "lang");
             Directory.CreateDirectory(folder);
             foreach (var language in languages) AbFlexTrans.AbFlexTrans.WriteToFile(language, Path.Combine(folder, language.FileName));
-            AppHost.CalviRa = null;
+            AppHost.AbFlexTrans = null;
         }
 
         [TearDown]
