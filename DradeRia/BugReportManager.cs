@@ -19,7 +19,7 @@ namespace DradeRia
 
         private string appName = "";
         private float currentAppVersion = 1.0f;
-        private AbCommons.Enums.LicenseTypeEnum licenseType = (AbCommons.Enums.LicenseTypeEnum)200;
+        private AbCommons.Enums.LicenseTypeEnum licenseType = AbCommons.Enums.LicenseTypeEnum.ContactForm;
         private string email = "";
         private string message = "";
 

@@ -292,12 +292,12 @@ namespace GarmeTo
 							}
 							else
 							{
-								Problems = "EXCEPTION: Most likely your .php script wasn't found because you didn't create it yet under https://api.obrotia.de/api/" + AppHost.AppSettings.AppName.ToLower();
+								Problems = "EXCEPTION: Most likely your .php script wasn't found because you didn't create it yet under " + GarmeToUrl + AppHost.AppSettings.AppName.ToLower();
 							}
 						}
 						else
 						{
-							Problems = "EXCEPTION: The XML under https://api.obrotia.de/api/ couldn't be parsed correctly (most likely at least) - Exception: " + e;
+							Problems = "EXCEPTION: The XML under " + GarmeToUrl + " couldn't be parsed correctly (most likely at least) - Exception: " + e;
 						}
 
 						if (string.IsNullOrEmpty(AppHost.AppSettings.HudsonBuildID))
@@ -501,7 +501,7 @@ namespace GarmeTo
 
 			// stores wether we displayed a promo today or not
 			var apisk = new SettingsKeeper(AbSettingsKeeper.Managers.ManagerType.AsPartOfWashAndGo, "GarmeTo", true);
-			var k = apisk.GetValue("key_lastpromoshowndate_", "");
+			var k = apisk.GetValue(Promotion.KEY_LASTPROMOTIONSHOWN, "");
 
 			var ignoredpromos = apisk.GetEntriesThatStartWith("IgnoreNotification.");
 
@@ -609,7 +609,7 @@ namespace GarmeTo
 							}));
 						}
 						apisk.SetEntry(chosenpromo.ShownTimesKeyString, chosenpromovalue + 1);
-						apisk.SetEntry("key_lastpromoshowndate_", DateTime.Now.ToString(CultureInfo.InvariantCulture));
+						apisk.SetEntry(Promotion.KEY_LASTPROMOTIONSHOWN, DateTime.Now.ToString(CultureInfo.InvariantCulture));
 					};
 					client.DownloadFileAsync(new Uri(chosenpromo.imageUrl), temppath);
 				}

@@ -10,8 +10,8 @@ namespace GarmeTo
     internal class Promotion
     {
         /// <summary>
-        /// This prefix is not joined to a key anywhere here, unlike KEYPROMOSHOWNTIMES in
-        /// ShownTimesKeyString.
+        /// Key of the setting that records the date a promotion was last shown; unlike
+        /// KEYPROMOSHOWNTIMES in ShownTimesKeyString, nothing is appended to it.
         /// </summary>
         public const string KEY_LASTPROMOTIONSHOWN = "key_lastpromoshowndate_";
 

@@ -463,8 +463,8 @@ namespace Picolino.Pages
                     if (e.InnerException != null)
                     {
                         msg = msg + string.Format("\r\n{0}", e.InnerException.Message);
-                        // 0x191 is 401. It adds the text from pico.upload.401.error.
-                        if ((e.InnerException is HttpException) && ((e.InnerException as HttpException).GetHttpCode() == 0x191))
+                        // A 401 adds the text from pico.upload.401.error.
+                        if ((e.InnerException is HttpException) && ((e.InnerException as HttpException).GetHttpCode() == (int) HttpStatusCode.Unauthorized))
                         {
                             msg = msg + string.Format("\r\n{0}", App.Config.Language.GetEntry("pico.upload.401.error"));
                         }
