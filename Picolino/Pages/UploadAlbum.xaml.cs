@@ -14,7 +14,6 @@ namespace Picolino.Pages
     using System.Windows.Controls;
     using System.Windows.Input;
     using System.Windows.Media.Animation;
-    using System.Windows.Threading;
     using Image = Picolino.Api.Image;
 
     public partial class UploadAlbum : UserControl
@@ -120,23 +119,17 @@ namespace Picolino.Pages
         /// </summary>
         private void thread()
         {
-            ThreadStart method = null;
             try
             {
                 this.upload();
             }
             catch (ThreadAbortException)
             {
-                Dispatcher dispatcher = base.Dispatcher;
-                if (method == null)
-                {
-                    method = delegate {
-                        this.m_convertLoader.Stop();
-                        this.m_sendLoader.Stop();
-                        this.m_sendLoader.Stop();
-                    };
-                }
-                dispatcher.Invoke(method, new object[0]);
+                base.Dispatcher.Invoke(new ThreadStart(delegate {
+                    this.m_convertLoader.Stop();
+                    this.m_sendLoader.Stop();
+                    this.m_sendLoader.Stop();
+                }));
             }
         }
 
@@ -200,7 +193,7 @@ namespace Picolino.Pages
                 // The account is not read yet when converting fails.
                 if (this.m_account != null)
                     this.m_account.WaitingForYoutube -= new EventHandler(this.m_account_WaitingForYoutube);
-            }), new object[0]);
+            }));
         }
 
         private void guiStartConvert()
@@ -208,7 +201,7 @@ namespace Picolino.Pages
             base.Dispatcher.Invoke(new ThreadStart(delegate {
                 this.m_convertBar.Value = 0.0;
                 this.m_convertLoader.Start();
-            }), new object[0]);
+            }));
         }
 
         private void guiUpdateConvert(int index, int count)
@@ -217,7 +210,7 @@ namespace Picolino.Pages
                 this.m_convertBar.Maximum = count;
                 this.m_convertigText.Text = string.Format(App.Config.Language.GetEntry("pico.upload.convert.info"), index, count);
                 this.m_convertBar.Value = index;
-            }), new object[0]);
+            }));
         }
 
         private void guiEndConvert()
@@ -226,15 +219,15 @@ namespace Picolino.Pages
                 this.m_convertBar.Value = this.m_convertBar.Maximum;
                 this.m_convertigText.Text = App.Config.Language.GetEntry("pico.upload.ok");
                 this.m_convertLoader.Stop();
-                (base.FindResource("ConvertDone") as Storyboard).Begin((FrameworkElement) this);
-            }), new object[0]);
+                (base.FindResource("ConvertDone") as Storyboard).Begin(this);
+            }));
         }
 
         private void guiStartImageSend(int count)
         {
             base.Dispatcher.Invoke(new ThreadStart(delegate {
                 this.m_sendBar.Maximum = count;
-            }), new object[0]);
+            }));
         }
 
         private void guiUpdateImageSend(int index, int count)
@@ -242,7 +235,7 @@ namespace Picolino.Pages
             base.Dispatcher.Invoke(new ThreadStart(delegate {
                 this.m_sendText.Text = string.Format(App.Config.Language.GetEntry("pico.upload.send.info"), index, count);
                 this.m_sendBar.Value = index;
-            }), new object[0]);
+            }));
         }
 
         private void guiEndImageSend()
@@ -251,8 +244,8 @@ namespace Picolino.Pages
                 this.m_sendBar.Value = this.m_sendBar.Maximum;
                 this.m_sendText.Text = App.Config.Language.GetEntry("pico.upload.ok");
                 this.m_sendLoader.Stop();
-                (base.FindResource("SendDone") as Storyboard).Begin((FrameworkElement) this);
-            }), new object[0]);
+                (base.FindResource("SendDone") as Storyboard).Begin(this);
+            }));
         }
 
         private void guiStartVideoUpload(long totalBytesCount)
@@ -269,21 +262,21 @@ namespace Picolino.Pages
                 this.m_sendVideoBar.Value = 0.0;
                 this.m_sendVideoLoader.Start();
                 this.m_sendVideoText.Text = string.Empty;
-            }), new object[0]);
+            }));
         }
 
         private void guiUpdateVideoUpload(long totalbytesoffset)
         {
             base.Dispatcher.Invoke(new ThreadStart(delegate {
-                this.m_sendVideoBar.Value = (double) totalbytesoffset;
-            }), new object[0]);
+                this.m_sendVideoBar.Value = totalbytesoffset;
+            }));
         }
 
         private void guiUploadVideoText(string text)
         {
             base.Dispatcher.Invoke(new ThreadStart(delegate {
                 this.m_sendVideoText.Text = text;
-            }), new object[0]);
+            }));
         }
 
         private void guiEndVideoUpload()
@@ -292,8 +285,8 @@ namespace Picolino.Pages
                 this.m_sendVideoLoader.Stop();
                 this.m_sendVideoBar.Value = this.m_sendVideoBar.Maximum;
                 this.m_sendVideoText.Text = App.Config.Language.GetEntry("pico.upload.ok");
-                (base.FindResource("SendDoneVideo") as Storyboard).Begin((FrameworkElement) this);
-            }), new object[0]);
+                (base.FindResource("SendDoneVideo") as Storyboard).Begin(this);
+            }));
         }
 
         private void guiUploadIsDone()
@@ -305,14 +298,14 @@ namespace Picolino.Pages
                 this.m_cancelButton.Visibility = Visibility.Hidden;
                 this.m_backButton.Visibility = Visibility.Visible;
                 this.m_account.WaitingForYoutube -= new EventHandler(this.m_account_WaitingForYoutube);
-            }), new object[0]);
+            }));
         }
 
         private void m_account_WaitingForYoutube(object sender, EventArgs e)
         {
             base.Dispatcher.Invoke(new ThreadStart(delegate {
                 this.m_sendVideoText.Text = App.Config.Language.GetEntry("pico.upload.video.wait.for.youtube");
-            }), new object[0]);
+            }));
         }
 
         /// <summary>
@@ -324,8 +317,6 @@ namespace Picolino.Pages
         {
             List<Image> images;
             int i;
-            ThreadStart method = null;
-            ThreadStart method2 = null;
             try
             {
                 this.m_videos = new Stack<Image>();
@@ -336,10 +327,10 @@ namespace Picolino.Pages
                 base.Dispatcher.Invoke(new ThreadStart(delegate {
                     this.m_account = App.MainWindow.User;
                     this.m_account.WaitingForYoutube += new EventHandler(this.m_account_WaitingForYoutube);
-                }), new object[0]);
+                }));
                 // The account must already list an album whose Id matches Source.Id. First throws
                 // if none does, which the handlers below report.
-                this.m_apialbum = Enumerable.First<Album>((IEnumerable<Album>) Enumerable.Where<Album>((IEnumerable<Album>) this.m_account.Albums, item => (item.Id == this.Source.Id)));
+                this.m_apialbum = this.m_account.Albums.Where(item => item.Id == this.Source.Id).First();
 
                 this.guiStartImageSend(images.Count);
                 for (i = 0; i < images.Count; i++)
@@ -355,14 +346,9 @@ namespace Picolino.Pages
                     this.m_transmittedVideoBytes = 0L;
                     this.m_VideoBytes = this.fileSizes(this.m_videos);
                     this.guiStartVideoUpload(this.m_VideoBytes);
-                    Dispatcher dispatcher = base.Dispatcher;
-                    if (method == null)
-                    {
-                        // The first video is started from the UI thread. The returned cancel
-                        // delegate is kept so the cancel button can stop the upload.
-                        method = () => this.startUploadVideo(this.m_apialbum, this.m_videos.Pop(), new Account.UploadVideoCallback(this.uploadCallback), new Account.UploadVideoUpdateCallback(this.updateVideoUploadBar));
-                    }
-                    dispatcher.Invoke(method, new object[0]);
+                    // The first video is started from the UI thread. The returned cancel delegate is
+                    // kept so the cancel button can stop the upload.
+                    base.Dispatcher.Invoke(new ThreadStart(() => this.startUploadVideo(this.m_apialbum, this.m_videos.Pop(), new Account.UploadVideoCallback(this.uploadCallback), new Account.UploadVideoUpdateCallback(this.updateVideoUploadBar))));
                 }
                 else
                 {
@@ -373,26 +359,20 @@ namespace Picolino.Pages
             catch (UploadLimitedException)
             {
                 this.guiError();
-                Dispatcher dispatcher2 = base.Dispatcher;
-                if (method2 == null)
-                {
-                    method2 = delegate {
-                        if (MessageBox.Show(App.Config.Language.GetEntry("pico.msg.upload.limit"), "Premium-Version", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
-                        {
-                            Utils.CreateProcess(App.Config.Language.GetEntry("pico.msg.upload.limit.link"));
-                        }
-                        App.MainWindow.ShowEditAlbums();
-                        if (this.m_cancelHandlers != null)
-                        {
-                            this.m_cancelHandlers(this, new EventArgs());
-                        }
-                    };
-                }
-                dispatcher2.Invoke(method2, new object[0]);
+                base.Dispatcher.Invoke(new ThreadStart(delegate {
+                    if (MessageBox.Show(App.Config.Language.GetEntry("pico.msg.upload.limit"), "Premium-Version", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
+                    {
+                        Utils.CreateProcess(App.Config.Language.GetEntry("pico.msg.upload.limit.link"));
+                    }
+                    App.MainWindow.ShowEditAlbums();
+                    if (this.m_cancelHandlers != null)
+                    {
+                        this.m_cancelHandlers(this, new EventArgs());
+                    }
+                }));
             }
-            catch (IOException ex0)
+            catch (IOException e)
             {
-                IOException e = ex0;
                 this.guiError();
                 base.Dispatcher.Invoke(new ThreadStart(delegate {
                     MessageBox.Show(e.Message, "Picolino");
@@ -401,11 +381,10 @@ namespace Picolino.Pages
                     {
                         this.m_cancelHandlers(this, new EventArgs());
                     }
-                }), new object[0]);
+                }));
             }
-            catch (WebException ex1)
+            catch (WebException e)
             {
-                WebException e = ex1;
                 this.guiError();
                 base.Dispatcher.Invoke(new ThreadStart(delegate {
                     MessageBox.Show(e.Message, "Picolino");
@@ -414,19 +393,18 @@ namespace Picolino.Pages
                     {
                         this.m_cancelHandlers(this, new EventArgs());
                     }
-                }), new object[0]);
+                }));
             }
             catch (ThreadAbortException)
             {
                 this.guiError();
             }
-            catch (Exception ex2)
+            catch (Exception e)
             {
-                Exception e = ex2;
                 this.guiError();
                 base.Dispatcher.Invoke(new ThreadStart(delegate {
                     Dialog.ExceptionDialog.Show(e);
-                }), new object[0]);
+                }));
             }
         }
 
@@ -446,7 +424,6 @@ namespace Picolino.Pages
         /// </summary>
         private bool handleError(Exception e)
         {
-            bool ok = false;
             this.guiError();
             Application.Current.Dispatcher.Invoke(new ThreadStart(delegate {
                 if (e is Google.GData.Client.CaptchaRequiredException)
@@ -471,8 +448,8 @@ namespace Picolino.Pages
                     }
                     MessageBox.Show(msg);
                 }
-            }), new object[0]);
-            return ok;
+            }));
+            return false;
         }
 
         /// <summary>
@@ -500,24 +477,18 @@ namespace Picolino.Pages
             {
                 if (ok)
                 {
-                    ThreadStart method = null;
-                    Dispatcher dispatcher = base.Dispatcher;
-                    if (method == null)
-                    {
-                        method = delegate {
-                            // Takes the bar's current value as the byte baseline for the next
-                            // video, so progress keeps growing instead of resetting.
-                            this.m_transmittedVideoBytes = (long) this.m_sendVideoBar.Value;
-                            this.startUploadVideo(this.m_apialbum, this.m_videos.Pop(), new Account.UploadVideoCallback(this.uploadCallback), new Account.UploadVideoUpdateCallback(this.updateVideoUploadBar));
-                        };
-                    }
-                    dispatcher.Invoke(method, new object[0]);
+                    base.Dispatcher.Invoke(new ThreadStart(delegate {
+                        // Takes the bar's current value as the byte baseline for the next video,
+                        // so progress keeps growing instead of resetting.
+                        this.m_transmittedVideoBytes = (long) this.m_sendVideoBar.Value;
+                        this.startUploadVideo(this.m_apialbum, this.m_videos.Pop(), new Account.UploadVideoCallback(this.uploadCallback), new Account.UploadVideoUpdateCallback(this.updateVideoUploadBar));
+                    }));
                     return;
                 }
             }
             if (ok)
             {
-                System.Threading.ThreadPool.QueueUserWorkItem(delegate {
+                ThreadPool.QueueUserWorkItem(delegate {
                     try
                     {
                         this.m_account.SetOrder(this.m_apialbum.Id, this.m_order);
@@ -529,7 +500,7 @@ namespace Picolino.Pages
                         this.guiError();
                         base.Dispatcher.Invoke(new ThreadStart(delegate {
                             Dialog.ExceptionDialog.Show(e);
-                        }), new object[0]);
+                        }));
                     }
                 });
             }
