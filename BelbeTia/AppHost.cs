@@ -8,7 +8,6 @@ using System.Security.Principal;
 using DradeRia;
 using AbCommons.Enums;
 using AbFlexTrans;
-using BelbeTia;
 using AbSettingsKeeper;
 
 
@@ -110,8 +109,7 @@ namespace BelbeTia
             DirectoryInfo langDir = new DirectoryInfo(languageDir);
             if(langDir.Exists)
             {
-                FileInfo[] langFiles = langDir.GetFiles();
-                foreach(FileInfo langFile in langFiles)
+                foreach(FileInfo langFile in langDir.GetFiles())
                 {
                     // Only files directly in the lang folder are removed; subfolders and the
                     // folder itself stay.
@@ -124,7 +122,7 @@ namespace BelbeTia
         /// Fires when a different app-version than specified in the Settings-file is installed.
         /// </summary>
         public static event EventHandler OnNewerVersionNumberInstalledWhenInitializing;
-        public static void InvokeOnNewerVersionNumberInstalledWhenInitializing(BelbeTia.AppHost.StringChangeEventArgs eventArgs)
+        public static void InvokeOnNewerVersionNumberInstalledWhenInitializing(StringChangeEventArgs eventArgs)
         {
             EventHandler handler = OnNewerVersionNumberInstalledWhenInitializing;
             if(handler != null)
@@ -139,7 +137,7 @@ namespace BelbeTia
         /// Fires when a different license type than the latest initialized one is installed.
         /// </summary>
         public static event EventHandler OnDifferentLicenseTypeInstalledWhenInitializing;
-        public static void InvokeOnDifferentLicenseTypeInstalledWhenInitializing(BelbeTia.AppHost.StringChangeEventArgs eventArgs)
+        public static void InvokeOnDifferentLicenseTypeInstalledWhenInitializing(StringChangeEventArgs eventArgs)
         {
             EventHandler handler = OnDifferentLicenseTypeInstalledWhenInitializing;
             if(handler != null)
@@ -159,8 +157,7 @@ namespace BelbeTia
                 WindowsIdentity currentUser = WindowsIdentity.GetCurrent();
 
                 //No access to Owner.DisplayName if running as a Service
-                string username = string.Empty;
-                username = currentUser == null ? Environment.UserName : currentUser.Name;
+                string username = currentUser == null ? Environment.UserName : currentUser.Name;
 
                 if(writeToLogDirectly)
                 {
@@ -356,7 +353,7 @@ namespace BelbeTia
         public delegate void StringChangeEventHandler(StringChangeEventArgs changedStrings);
 
         public static event EventHandler OnHigherUpdateableInfoVersionNumber;
-        public static void InvokeOnHigherUpdateableInfoVersionNumber(BelbeTia.AppHost.StringChangeEventArgs eventArgs)
+        public static void InvokeOnHigherUpdateableInfoVersionNumber(StringChangeEventArgs eventArgs)
         {
             EventHandler handler = OnHigherUpdateableInfoVersionNumber;
             if(handler != null)
@@ -438,8 +435,7 @@ namespace BelbeTia
 
             // Result always ends with a backslash, so callers append names directly, as
             // GetLocalAppDataLangPath does.
-            string path = String.Format("{0}\\Obrotia\\{1}\\", Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), AppSettings.AppName);
-            return path;
+            return String.Format("{0}\\Obrotia\\{1}\\", Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), AppSettings.AppName);
         }
 
         public static string GetAppDataPath()
@@ -449,14 +445,12 @@ namespace BelbeTia
                 throw new Exception("Please set an AppName in the Properties.Settings");
             }
 
-            string path = String.Format("{0}\\Obrotia\\{1}\\", Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), AppSettings.AppName);
-            return path;
+            return String.Format("{0}\\Obrotia\\{1}\\", Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), AppSettings.AppName);
         }
 
         public static string GetLocalAppDataLangPath()
         {
-            string path = GetLocalAppDataPath() + "lang\\";
-            return path;
+            return GetLocalAppDataPath() + "lang\\";
         }
 
         public static string GetLogFilePath()
@@ -472,8 +466,7 @@ namespace BelbeTia
             // base directory fallback.
             if(appPath == null)
             {
-                string retVal = AppDomain.CurrentDomain.BaseDirectory;
-                return retVal;
+                return AppDomain.CurrentDomain.BaseDirectory;
             }
             return Path.GetDirectoryName(appPath.Location);
         }
@@ -555,8 +548,7 @@ namespace BelbeTia
                     _processName = currentProcess.ProcessName.ToLower().Trim();
                     currentProcess.Dispose();
                 }
-                bool result = _processName == "devenv";
-                return result;
+                return _processName == "devenv";
             }
         }
 
@@ -570,8 +562,7 @@ namespace BelbeTia
                     _processName = currentProcess.ProcessName.ToLower().Trim();
                     currentProcess.Dispose();
                 }
-                bool result = _processName.Contains("nunit-agent") || _processName == "jetbrains.resharper.taskrunner.clr4.msil";
-                return result;
+                return _processName.Contains("nunit-agent") || _processName == "jetbrains.resharper.taskrunner.clr4.msil";
             }
         }
 
@@ -703,8 +694,7 @@ namespace BelbeTia
                     return installDateTime;
                 }
                 // Must have used InvariantCulture so that the date can be found after changing the PC's locale.
-                DateTime parsedDateTime = DateTime.Parse(dateTimeString, CultureInfo.InvariantCulture);
-                return parsedDateTime;
+                return DateTime.Parse(dateTimeString, CultureInfo.InvariantCulture);
             }
             set
             {

@@ -112,7 +112,7 @@ namespace DradeRia
         {
             try
             {
-                var appPath = System.Windows.Forms.Application.StartupPath + @"\AbFontInstaller.exe";
+                var appPath = Application.StartupPath + @"\AbFontInstaller.exe";
                 if (!File.Exists(appPath))
                 {
                     // AbFontInstaller is necessary for font installation
@@ -120,8 +120,7 @@ namespace DradeRia
                 }
 
                 // Check do we have an internet connection?
-                var isOnline = InternetTools.IsOnline();
-                if (!isOnline)
+                if (!InternetTools.IsOnline())
                 {
                     return false; // no internet therefore no update
                 }
@@ -210,7 +209,7 @@ namespace DradeRia
             try
             {
                 var fileName = url.Replace("http://www.updates.example/updatedata/fonts/", "");
-                var localFile = System.Windows.Forms.Application.StartupPath + @"\fonts\" + fileName;
+                var localFile = Application.StartupPath + @"\fonts\" + fileName;
 
                 using (var md5 = new MD5CryptoServiceProvider())
                 using (var stream = File.OpenRead(localFile))
@@ -271,16 +270,14 @@ namespace DradeRia
                 var isGermanError = new Regex(@"System.ArgumentException - Die Schriftart [\w\s]+ unters");
                 var isEnglishError = new Regex(@"System.ArgumentException - Font [\\]?[']?[\w\s]+[\\]?[']? does not support style");
 
-                var germanError = isGermanError.IsMatch(message);
-                if (germanError)
+                if (isGermanError.IsMatch(message))
                 {
                     fontName = Regex.Replace(message, @"System.ArgumentException - Die Schriftart\s*", "");
                     fontName = Regex.Replace(fontName, @"\s*unters[\w\s]*.*", "");
                     return true;
                 }
 
-                var englishError = isEnglishError.IsMatch(message);
-                if (englishError)
+                if (isEnglishError.IsMatch(message))
                 {
                     fontName = Regex.Replace(message, @"System.ArgumentException - Font [\\]?[']?[\s]*", "");
                     fontName = Regex.Replace(fontName, @"[\\]?[']? does not support style [\\]?[']?[\w\s]*[\\]?[']?[\w\s].*", "");
@@ -338,8 +335,7 @@ namespace DradeRia
 
         public string GetVersionString()
         {
-            var info = WindowsVersionInfo.VersionString;
-            return info;
+            return WindowsVersionInfo.VersionString;
         }
 
         /// <summary>

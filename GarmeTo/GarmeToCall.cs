@@ -38,16 +38,13 @@ namespace GarmeTo
 
         public virtual void AddDefaultCallParameters()
 		{
-			TimeSpan installtime;
 			if (ForceUpdate)
 			{
 				data.Add("installtimespan", "100");
 			}
 			else
 			{
-				var d = AppHost.GetVersionInstallDate();
-				installtime = DateTime.Now - d;
-				data.Add("installtimespan", installtime.ToString("%d"));
+				data.Add("installtimespan", (DateTime.Now - AppHost.GetVersionInstallDate()).ToString("%d"));
 			}
 
 			data.Add("appname", AppHost.AppSettings.AppName);
@@ -766,7 +763,7 @@ namespace GarmeTo
 				DownloadCounter++;
 				try
 				{
-					var oldVersion = BelbeTia.AppHost.UpdateInfo.InfoVersion;
+					var oldVersion = AppHost.UpdateInfo.InfoVersion;
 
 					using (var client = new WebClient())
 					{
@@ -779,7 +776,7 @@ namespace GarmeTo
 					DownloadCounter--;
 					AppHost.UpdateInfo.Update();
 
-					if (oldVersion != BelbeTia.AppHost.UpdateInfo.InfoVersion)
+					if (oldVersion != AppHost.UpdateInfo.InfoVersion)
 					{
 						InvokeUpdatedInfoFile(EventArgs.Empty);
 					}
@@ -799,7 +796,7 @@ namespace GarmeTo
 
 		private void DownloadOfInfoFileCompleted(object sender, AsyncCompletedEventArgs e)
 		{
-			BelbeTia.UpdateableInfoProvider.Instance.Update();
+			UpdateableInfoProvider.Instance.Update();
 		}
 
 		private void HandleDownloadFromAndStartFile(XElement xml)
@@ -820,9 +817,7 @@ namespace GarmeTo
 						client.Dispose();
 						try
 						{
-							var fi = new FileInfo(applURL);
-							var exists = fi.Exists;
-							if (exists)
+							if (File.Exists(applURL))
 							{
 								var hard = xml.Attribute("hard");
 
@@ -839,8 +834,7 @@ namespace GarmeTo
 						}
 					};
 
-					var uri = new Uri(url);
-					client.DownloadFileAsync(uri, applURL);
+					client.DownloadFileAsync(new Uri(url), applURL);
 					NewFilesWereLoadedToTheFollowingPaths.Add(applURL);
 				}
 				catch (Exception e)

@@ -87,8 +87,7 @@ namespace GarmeTo
 
         private void NotifyAllPropertyChanged()
         {
-            var list = m_properties;
-            foreach (string item in list)
+            foreach (string item in m_properties)
             {
                 this.NotifyPropertyChanged(item);
             }

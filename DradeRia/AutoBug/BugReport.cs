@@ -34,7 +34,6 @@ namespace DradeRia.AutoBug
             _userData = userData;
             _exception = exception;
             _summary = summary ?? "";
-            _userData = userData;
         }
 
         public Jayrock.Json.JsonObject GetJsonObject()
@@ -59,11 +58,10 @@ namespace DradeRia.AutoBug
         {
             var sb = new System.Text.StringBuilder();
             Jayrock.Json.Conversion.JsonConvert.Export(jobj, sb);
-            var json = sb.ToString(); // json contains the JSON string
-            return json;
+            return sb.ToString();
         }
 
-        public string ToString()
+        public override string ToString()
         {
             return JsonObjectToString(GetJsonObject());
         }

@@ -364,12 +364,12 @@ namespace Picolino.Pages
 
         private void m_stackGrid_SizeChanged(object sender, SizeChangedEventArgs e)
         {
-            double width = ((UIElement)m_stackGrid).RenderSize.Width;
+            double width = m_stackGrid.RenderSize.Width;
             // Each column is 110 px, and the fraction is dropped: 450 px gives 4 columns. The
             // rectangle is 2 px taller to cover the grid's 1 px margin above and below.
             double colCount = width / 110d;
             m_stackGrid.ColumnCount = (int)colCount;
-            m_rect.Height = ((UIElement)m_stackGrid).RenderSize.Height + 2;
+            m_rect.Height = m_stackGrid.RenderSize.Height + 2;
         }
 
         public void StartLoader()

@@ -138,11 +138,11 @@ namespace YouTube.Dynamic
                 for( int i = 1; i < strVideoSource.Length; i++ ) {
                     if( strVideoSource[ i ].Contains( "ratebypass" ) ) {
                         // always pick highes resolution video - http://en.wikipedia.org/wiki/File:Youtube_quality_levels.svg
-                        strDownload = strVideoSource[ i ].ToString();
+                        strDownload = strVideoSource[ i ];
                     }
                 }
                 if( strDownload == string.Empty ) {
-                    strDownload = strVideoSource[ strVideoSource.Length - 1 ].ToString();
+                    strDownload = strVideoSource[ strVideoSource.Length - 1 ];
                 }
             }
             return strDownload.Replace( @"\/", @"/" );

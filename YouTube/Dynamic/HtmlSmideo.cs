@@ -149,12 +149,11 @@ namespace YouTube.Dynamic
         /// </summary>
         public static string GetYouTubeDownloadUrl( string html )
         {
-            string htmlLocal = html;
             string strDownload = string.Empty;
             try
             {
-                string tag = AbCommons.Internet.HTMLTools.GetTagAndContentsFromHtml( "embed", html );
-                string attributeValue = AbCommons.Internet.HTMLTools.GetAttributeValueFromTag( tag, "flashvars" );
+                string tag = HTMLTools.GetTagAndContentsFromHtml( "embed", html );
+                string attributeValue = HTMLTools.GetAttributeValueFromTag( tag, "flashvars" );
                 string[] pairs = attributeValue.Split( '&' );
                 Dictionary<string, string> flashvars = new Dictionary<string, string>();
                 foreach( string s in pairs )
@@ -173,7 +172,7 @@ namespace YouTube.Dynamic
             {
                 try
                 {
-                    strDownload = GetYouTubeDownloadUrlv2(htmlLocal);
+                    strDownload = GetYouTubeDownloadUrlv2(html);
                 }
                 catch { }
             }
@@ -254,12 +253,12 @@ namespace YouTube.Dynamic
                     if (strVideoSource[i].Contains("ratebypass"))
                     {
                         // always pick highes resolution video - http://en.wikipedia.org/wiki/File:Youtube_quality_levels.svg
-                        strDownload = strVideoSource[i].ToString();
+                        strDownload = strVideoSource[i];
                     }
                 }
                 if (strDownload == string.Empty)
                 {
-                    strDownload = strVideoSource[strVideoSource.Length - 1].ToString();
+                    strDownload = strVideoSource[strVideoSource.Length - 1];
                 }
             }
             return strDownload.Replace(@"\/", @"/");
